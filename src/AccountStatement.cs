@@ -83,7 +83,7 @@ namespace MELDADEX.AR.DB
 
 			// Portal queries see only accounts of the current store, or accounts linked to a
 			// customer that is active in that store's catalog.
-			if (IsForPortal(query.Parameter))
+			if (StoreFilterHelper.HasCentralAwareStoreFilter(query.Parameter))
 			{
 
 				var hasFilter = !String.IsNullOrEmpty(bbSelect.Filter);
@@ -97,7 +97,7 @@ namespace MELDADEX.AR.DB
         INNER JOIN CUSTOMER C ON AL.LINKID= C.AUTOID AND AL.LINKTYPE= 1 WHERE
                          C.syncGuid In(Select GC.SyncGuid FROM GlobalCatalog GC where
                             GC.TABLENAME= 'CUSTOMER' AND GC.STOREID={0} AND GC.IsActive=1))",
-						query.Parameter.ToStoreID());
+						StoreFilterHelper.GetRequestedStoreID(query.Parameter));
 				}
 				else
 				{
@@ -107,7 +107,7 @@ namespace MELDADEX.AR.DB
         INNER JOIN CUSTOMER C ON AL.LINKID= C.AUTOID AND AL.LINKTYPE= 1 WHERE
                          C.syncGuid In(Select GC.SyncGuid FROM GlobalCatalog GC where
                             GC.TABLENAME= 'CUSTOMER' AND GC.STOREID={0} AND GC.IsActive=1))",
-						query.Parameter.ToStoreID());
+						StoreFilterHelper.GetRequestedStoreID(query.Parameter));
 				}
 
 			}
@@ -117,7 +117,7 @@ namespace MELDADEX.AR.DB
 			var rowCount = 0;
 			var pageCount = 0;
 
-			if (!tsbScrollPaging.BuildPaging(bbSelect, ID, param, ref rowCount, ref pageCount))
+			if (!tsbScrollPaging.BuildPaging(bbSelect, ID, param, out rowCount, out pageCount))
 				return null;
 
 			using (var sdr = new SmartDataReader(scope.ExecuteReader(tsbScrollPaging.Command), doAccountStatement.TABLE_NAME))
@@ -367,7 +367,7 @@ namespace MELDADEX.AR.DB
             bbSelect.Filter = @"(Convert(DATE, S.ClosingDate) =  Convert(DATE, @SD)) AND (S.Voided = 0)";
 
             //for selecting customer accounts of current store in selected hq for day end
-            if (IsForPortal(query.Parameter))
+            if (StoreFilterHelper.HasCentralAwareStoreFilter(query.Parameter))
             {
 
                 var hasFilter = !String.IsNullOrEmpty(bbSelect.Filter);
@@ -381,7 +381,7 @@ namespace MELDADEX.AR.DB
         INNER JOIN CUSTOMER C ON AL.LINKID= C.AUTOID AND AL.LINKTYPE= 1 WHERE
                          C.syncGuid In(Select GC.SyncGuid FROM GlobalCatalog GC where
                             GC.TABLENAME= 'CUSTOMER' AND GC.STOREID={0} AND GC.IsActive=1)))",
-                        query.Parameter.ToStoreID());
+                        StoreFilterHelper.GetRequestedStoreID(query.Parameter));
                 }
                 else
                 {
@@ -391,7 +391,7 @@ namespace MELDADEX.AR.DB
         INNER JOIN CUSTOMER C ON AL.LINKID= C.AUTOID AND AL.LINKTYPE= 1 WHERE
                          C.syncGuid In(Select GC.SyncGuid FROM GlobalCatalog GC where
                             GC.TABLENAME= 'CUSTOMER' AND GC.STOREID={0} AND GC.IsActive=1))",
-                        query.Parameter.ToStoreID());
+                        StoreFilterHelper.GetRequestedStoreID(query.Parameter));
                 }
 
             }

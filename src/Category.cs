@@ -79,7 +79,7 @@ namespace MELDADEX.AR.DB
 		        if (r.Read()) 
 		        {
 					rec_ = new dorCategory();
-					datReader(r, rec_);
+					Set(r, rec_);
 				}
 			}
 			return rec_;
@@ -91,7 +91,7 @@ namespace MELDADEX.AR.DB
 		/// Takes the base type so it can fill any category record. Name and Code are read with
 		/// GetNullString, and the values then pass through the NotNullText setters.
 		/// </summary>
-		internal static void datReader(SmartDataReader r, dorCategoryBase rec_)
+		internal static void Set(SmartDataReader r, dorCategoryBase rec_)
 		{
 			rec_.HQID = r.GetInt32("HQID");
 			rec_.ID = r.GetInt32("ID");

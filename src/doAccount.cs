@@ -227,12 +227,12 @@ namespace MELDADEX.AR.DB
 			DateTime now = DateTime.Now;
 			dorAccount dor = doa.REC;
 
-			// Added and Changed are tested one after the other. Any other state writes nothing
+			// New and Modified are tested one after the other. Any other state writes nothing
 			// here, and deletes go through Delete.
-			if (dor.RecState == DataRecState.Added)
+			if (dor.RecState == DataRecState.New)
 				UpdateAdded(scope, dor, now);
 
-			if (dor.RecState == DataRecState.Changed)
+			if (dor.RecState == DataRecState.Modified)
 				UpdateChanged(scope, dor, now);
 		}
 

@@ -39,7 +39,7 @@ namespace MELDADEX.AR.DB
                 while (reader.Read())
                 {
                     dor = new dorAccountLedgerApplication();
-                    doAccountLedger.FillLedgerEntry(reader, dor);
+                    doAccountLedger.Field(reader, dor);
                     dor.LedgerEntryID = reader.GetInt32("LedgerEntryID");
                     dor.ApplicationDate = reader.GetDateTime("ApplicationDate");
                     dor.ApplicationReference = reader.GetString("ApplicationReference");

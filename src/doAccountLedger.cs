@@ -59,7 +59,7 @@ namespace MELDADEX.AR.DB
       TableSelectBuilder tsb = new TableSelectBuilder(scope, query, ID <= 0);
 
       Int32 pageNumber = 0; Int32 pageRecords = 0;
-      if (tsb.BuildPaging(rrq, ID, param, ref pageNumber, ref pageRecords))
+      if (tsb.BuildPaging(rrq, ID, param, out pageNumber, out pageRecords))
       {
         dorAccountLedgerBase DATA;
         using (SmartDataReader DR = new SmartDataReader(scope.ExecuteReader(
@@ -240,7 +240,7 @@ namespace MELDADEX.AR.DB
           // example an undo aimed at -3 when no new line had xID -3.
           if (DORD.UnapplyEntryID < 0)
             DORD.UnapplyEntryID = KEYS[DORD.UnapplyEntryID];
-          LED.Undo(scope, DOR, DORD);
+          LED.Update(scope, DOR, DORD);
           llist.Add(DORD);
         }
       }

@@ -43,7 +43,7 @@ namespace MELDADEX.AR.DB {
 
 		/// <summary>
 		/// Returns one page of accounts with billing account number and balance. Returns null when
-		/// BuildPaging reports true.
+		/// BuildPaging reports failure.
 		/// </summary>
 		public static dolRecord<dorAccountBase> Get(SqlDatabaseScope scope, rrTableQuery query, int ID, string param) {
 			dorAccountBase dor;
@@ -55,8 +55,8 @@ namespace MELDADEX.AR.DB {
 
 			// Limits rows to the store in query.Parameter, or to accounts linked (link type 1) to
 			// a customer whose sync GUID is active in that store's GlobalCatalog. The store value
-			// is inlined through Helper.QuoteSmart, not passed as a parameter.
-			if (Helper.acceptParameter(query.Parameter)) {
+			// is inlined as the number StoreFilterHelper.GetRequestedStoreID reads, not passed as a parameter.
+			if (StoreFilterHelper.HasCentralAwareStoreFilter(query.Parameter)) {
 				bool filter_ = !String.IsNullOrEmpty(selectSpec.Filter);
 				if (filter_)
 					selectSpec.Filter +=
@@ -64,24 +64,24 @@ namespace MELDADEX.AR.DB {
         A.ID IN(Select AccountID From AR_ACCOUNTLINK AL
         INNER JOIN CUSTOMER C ON AL.LINKID= C.AUTOID AND AL.LINKTYPE= 1 WHERE
                          C.syncGuid In(Select GC.SyncGuid FROM GlobalCatalog GC where
-                            GC.TABLENAME= 'CUSTOMER' AND GC.STOREID={0} AND GC.IsActive=1))", Helper.QuoteSmart(query.Parameter));
+                            GC.TABLENAME= 'CUSTOMER' AND GC.STOREID={0} AND GC.IsActive=1))", StoreFilterHelper.GetRequestedStoreID(query.Parameter));
 				else
 					selectSpec.Filter = String.Format(@" A.StoreID={0} OR
         A.ID IN(Select AccountID From AR_ACCOUNTLINK AL
         INNER JOIN CUSTOMER C ON AL.LINKID= C.AUTOID AND AL.LINKTYPE= 1 WHERE
                          C.syncGuid In(Select GC.SyncGuid FROM GlobalCatalog GC where
-                            GC.TABLENAME= 'CUSTOMER' AND GC.STOREID={0} AND GC.IsActive=1))", Helper.QuoteSmart(query.Parameter));
+                            GC.TABLENAME= 'CUSTOMER' AND GC.STOREID={0} AND GC.IsActive=1))", StoreFilterHelper.GetRequestedStoreID(query.Parameter));
 			}
 
 			TableSelectBuilder tsb = new TableSelectBuilder(scope, query, ID <= 0);
 
-			if (tsb.BuildPaging(selectSpec, ID, param, out totRecords, out pageSizeOut))
+			if (!tsb.BuildPaging(selectSpec, ID, param, out totRecords, out pageSizeOut))
 				return null;
 
 			using (SmartDataReader dr = new SmartDataReader(scope.ExecuteReader(tsb.Command), "AR_Account")) {
 				while (dr.Read()) {
 					dor = new dorAccountBase();
-					doAccount.Fill(dr, dor);
+					doAccount.Copy(dr, dor);
 					list.Add(dor);
 				}
 			}
@@ -188,7 +188,7 @@ namespace MELDADEX.AR.DB {
 			using (SmartDataReader dr = new SmartDataReader(scope.ExecuteReader(cmd), "AR_Account")) {
 				while (dr.Read()) {
 					dor = new dorAccountBase();
-					doAccount.Fill(dr, dor);
+					doAccount.Copy(dr, dor);
 					list.Add(dor);
 				}
 			}
@@ -242,7 +242,7 @@ namespace MELDADEX.AR.DB {
 			selectSpec.Filter = filter;
 			selectSpec.Parameters = parameters;
 
-			if (Helper.acceptParameter(query.Parameter)) {
+			if (StoreFilterHelper.HasCentralAwareStoreFilter(query.Parameter)) {
 				bool filter_ = !String.IsNullOrEmpty(selectSpec.Filter);
 				if (filter_)
 					selectSpec.Filter +=
@@ -250,13 +250,13 @@ namespace MELDADEX.AR.DB {
         A.ID IN(Select AccountID From AR_ACCOUNTLINK AL
         INNER JOIN CUSTOMER C ON AL.LINKID= C.AUTOID AND AL.LINKTYPE= 1 WHERE
                          C.syncGuid In(Select GC.SyncGuid FROM GlobalCatalog GC where
-                            GC.TABLENAME= 'CUSTOMER' AND GC.STOREID={0} AND GC.IsActive=1))", Helper.QuoteSmart(query.Parameter));
+                            GC.TABLENAME= 'CUSTOMER' AND GC.STOREID={0} AND GC.IsActive=1))", StoreFilterHelper.GetRequestedStoreID(query.Parameter));
 				else
 					selectSpec.Filter = String.Format(@" A.StoreID={0} OR
         A.ID IN(Select AccountID From AR_ACCOUNTLINK AL
         INNER JOIN CUSTOMER C ON AL.LINKID= C.AUTOID AND AL.LINKTYPE= 1 WHERE
                          C.syncGuid In(Select GC.SyncGuid FROM GlobalCatalog GC where
-                            GC.TABLENAME= 'CUSTOMER' AND GC.STOREID={0} AND GC.IsActive=1))", Helper.QuoteSmart(query.Parameter));
+                            GC.TABLENAME= 'CUSTOMER' AND GC.STOREID={0} AND GC.IsActive=1))", StoreFilterHelper.GetRequestedStoreID(query.Parameter));
 			}
 
 			TableSelectBuilder tsb = new TableSelectBuilder(scope, query, true);
@@ -307,7 +307,7 @@ namespace MELDADEX.AR.DB {
 			rrSelectQuery selectSpec = new rrSelectQuery(X_SELECT, X_TABLE, X_TABLE_JOIN);
 			selectSpec.Filter = filter;
 
-			if (Helper.acceptParameter(query.Parameter)) {
+			if (StoreFilterHelper.HasCentralAwareStoreFilter(query.Parameter)) {
 				bool filter_ = !String.IsNullOrEmpty(selectSpec.Filter);
 				if (filter_)
 					selectSpec.Filter +=
@@ -315,13 +315,13 @@ namespace MELDADEX.AR.DB {
         A.ID IN(Select AccountID From AR_ACCOUNTLINK AL
         INNER JOIN CUSTOMER C ON AL.LINKID= C.AUTOID AND AL.LINKTYPE= 1 WHERE
                          C.syncGuid In(Select GC.SyncGuid FROM GlobalCatalog GC where
-                            GC.TABLENAME= 'CUSTOMER' AND GC.STOREID={0} AND GC.IsActive=1))", Helper.QuoteSmart(query.Parameter));
+                            GC.TABLENAME= 'CUSTOMER' AND GC.STOREID={0} AND GC.IsActive=1))", StoreFilterHelper.GetRequestedStoreID(query.Parameter));
 				else
 					selectSpec.Filter = String.Format(@" A.StoreID={0} OR
         A.ID IN(Select AccountID From AR_ACCOUNTLINK AL
         INNER JOIN CUSTOMER C ON AL.LINKID= C.AUTOID AND AL.LINKTYPE= 1 WHERE
                          C.syncGuid In(Select GC.SyncGuid FROM GlobalCatalog GC where
-                            GC.TABLENAME= 'CUSTOMER' AND GC.STOREID={0} AND GC.IsActive=1))", Helper.QuoteSmart(query.Parameter));
+                            GC.TABLENAME= 'CUSTOMER' AND GC.STOREID={0} AND GC.IsActive=1))", StoreFilterHelper.GetRequestedStoreID(query.Parameter));
 			}
 
 			selectSpec.Parameters = parameters;
@@ -332,7 +332,7 @@ namespace MELDADEX.AR.DB {
 			using (SmartDataReader dr = new SmartDataReader(scope.ExecuteReader(tsb.Command))) {
 				while (dr.Read()) {
 					dor = new dorAccountBase();
-					doAccount.Fill(dr, dor);
+					doAccount.Copy(dr, dor);
 					list.Add(dor);
 				}
 			}

@@ -131,13 +131,13 @@ namespace MELDADEX.AR.DB {
 		public void Update(SqlDatabaseScope scope, dorAccountManager dor) {
 			if (dor == null) throw new ArgumentNullException("record");
 			
-			// Both Insert and Unknown states insert a new row. Any other state does nothing.
+			// Both New and NewModified states insert a new row. Any other state does nothing.
 			switch (dor.RecState) {
-				case DataRecState.Insert:
-				case DataRecState.Unknown:
+				case DataRecState.New:
+				case DataRecState.NewModified:
 					Insert(scope, dor);
 					break;
-				case DataRecState.Update:
+				case DataRecState.Modified:
 					UpdateExisting(scope, dor);
 					break;
 			}	

@@ -79,7 +79,7 @@ public class doAccountReport : doBase
             while (Reader.Read())
             {
                 AccountInfo = new dorAccountBase();
-                doAccount.Load(Reader, AccountInfo);
+                doAccount.Copy(Reader, AccountInfo);
 
                 Collector.Add(AccountInfo);
             }

@@ -31,7 +31,7 @@ namespace MELDADEX.AR.DB
 
             rrSelectQuery bq = new rrSelectQuery(LIST_SELECT, " ", TABLE_NAME);
             TableSelectBuilder sQuery = new TableSelectBuilder(scope, query, (ID <= 0));
-            if (sQuery.BuildPaging(bq, ID, param, ref totalRecordCount, ref totalPageCount) == false)
+            if (sQuery.BuildPaging(bq, ID, param, out totalRecordCount, out totalPageCount) == false)
                 return null;
 
             List<dorCategoryBase> list = new List<dorCategoryBase>();

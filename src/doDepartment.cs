@@ -90,7 +90,7 @@ namespace MELDADEX.AR.DB
                 if (hasRow)
                 {
                     dor = new dorDepartment();
-                    Set(reader, dor);
+                    Read(reader, dor);
                 }
             }
             return dor;
@@ -100,7 +100,7 @@ namespace MELDADEX.AR.DB
         /// Column names must match the SELECT in Get. Name and Code are read as possibly null
         /// strings.
         /// </summary>
-        internal static void Set(SmartDataReader reader, dorDepartmentBase dor)
+        internal static void Read(SmartDataReader reader, dorDepartmentBase dor)
         {
             dor.HQID = reader.GetInt32("HQID");
             dor.ID = reader.GetInt32("ID");

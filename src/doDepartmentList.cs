@@ -34,7 +34,7 @@ namespace MELDADEX.AR.DB
 
             // When paging cannot be built, this returns null rather than an empty record, so
             // callers must check for null.
-            if (!builder.BuildPaging(select, ID, param, ref count, ref pages))
+            if (!builder.BuildPaging(select, ID, param, out count, out pages))
                 return null;
 
             List<dorDepartmentBase> l = new List<dorDepartmentBase>();
@@ -132,7 +132,7 @@ namespace MELDADEX.AR.DB
         }
 
         /// <summary>
-        /// Turns the value into a LIKE pattern. For "ab", Contains gives "%ab%" and RightMatch
+        /// Turns the value into a LIKE pattern. For "ab", Contains gives "%ab%" and EndsWith
         /// gives "%ab". Any other operator gets a prefix match, "ab%".
         /// </summary>
         private static string AdjustValue(rrFilterConditionSql field)
@@ -143,7 +143,7 @@ namespace MELDADEX.AR.DB
                 case rrFilterComparisionOperator.Contains:
                     paramValue = string.Format("%{0}%", field.Value);
                     break;
-                case rrFilterComparisionOperator.RightMatch:
+                case rrFilterComparisionOperator.EndsWith:
                     paramValue = string.Format("%{0}", field.Value);
                     break;
                 default:

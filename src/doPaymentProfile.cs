@@ -109,15 +109,15 @@ namespace MELDADEX.AR.DB
                
                DataRecState dorMode = dor.RecState;
 
-               // NEW and COPY both insert, so a copy gets a new ID and stamp. MODIFIED updates.
+               // New and NewModified both insert, so a copy gets a new ID and stamp. Modified updates.
                // Any other state writes nothing and does not raise an error.
                switch (dorMode)
                {
-                    case DataRecState.NEW:
-                    case DataRecState.COPY:
+                    case DataRecState.New:
+                    case DataRecState.NewModified:
                          executeInsert(scope, dor);
                          break;
-                    case DataRecState.MODIFIED:
+                    case DataRecState.Modified:
                          executeUpdate(scope, dor); 
                          break;
                }//end-switch

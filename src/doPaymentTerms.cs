@@ -144,12 +144,12 @@ namespace MELDADEX.AR.DB
       if (dor == null)
         throw new ArgumentNullException("record");
 
-      // Create and Copy both insert a new row, and Modified updates in place. Any other state
+      // New and NewModified both insert a new row, and Modified updates in place. Any other state
       // writes nothing.
       switch (dor.RecState)
       {
-        case DataRecState.Create:
-        case DataRecState.Copy:
+        case DataRecState.New:
+        case DataRecState.NewModified:
           this.UpdateAdd(scope, dor);
           break;
         case DataRecState.Modified:

@@ -1,6 +1,5 @@
 using System;
 using MELDADEX.APP.DB;
-using MELDADEX.AR.Common.Complexes;
 
 namespace MELDADEX.AR.DB
 {
