@@ -10,13 +10,13 @@ namespace AR.DB.Tests
 	/// <summary>
 	/// A fresh database through the SQL Server stand-in: the store tables of stubs/, then the
 	/// library's install (DatabaseAdminRms, action 2). Server and port come from AR_SQL_HOST and
-	/// AR_SQL_PORT.
+	/// AR_SQL_PORT, the database's name from AR_SQL_DATABASE.
 	/// </summary>
 	public class Db
 	{
 		public string Name { get; private set; }
 
-		public Db() : this("artest")
+		public Db() : this(Environment.GetEnvironmentVariable("AR_SQL_DATABASE") ?? "artest")
 		{
 		}
 
