@@ -1,0 +1,2 @@
+-- Receivables module, removal of the objects RMS.Init.sql creates: none, as RMS.Init.sql
+-- creates nothing. Kept so install and uninstall find the script; it has nothing to do.

@@ -1,0 +1,4 @@
+-- Receivables module, objects that need the store back-office tables: none.
+-- The library reads and writes the store tables (Customer, GlobalCatalog, Item, ...) with its
+-- own commands; every view and function it names reads only the module's AR_ tables and is
+-- created by Init.sql. Kept so the install finds the script; it has nothing to do.

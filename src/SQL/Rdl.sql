@@ -1,0 +1,4 @@
+-- Receivables module, report objects: none. The report queries of the library
+-- (doAccountReport) read the AR_ tables, #Account and the functions fnAR_AccountNetChange and
+-- fnAR_LedgerBalance, all created by Init.sql; no code names any other report object.
+-- Kept so the install finds the script; it has nothing to do.

@@ -1,0 +1,3 @@
+-- Receivables module, upgrade of a 1.0 database to 1.1: nothing to change. No code says what
+-- 1.1 changed, and Init.sql creates the 1.1 objects; this script only lets the upgrade run
+-- (the admin then records version 1.1). It has nothing to do.
