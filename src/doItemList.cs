@@ -70,8 +70,8 @@ namespace MELDADEX.AR.DB
                     rrFilterConditionSql filter = filter_list[i];
                     string param_key = "@" + filter.Field; // must have an @ to work //
                     object param_value = BuildConditionParamValue(filter);
-                    string sql_filter = null;
                     string col_null = filter.Field;
+                    string sql_filter = BuildConditionSql(filter, param_key, col_null);
                     if (!string.IsNullOrEmpty(sql_filter))
                     {
                         if (filters.Length > 0) filters.AppendFormat(" AND ({0})", sql_filter);
