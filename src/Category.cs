@@ -56,7 +56,7 @@ namespace MELDADEX.AR.DB
 		/// <summary>
 		/// Becomes true once Get or Delete has built its command.
 		/// </summary>
-		public override bool Cacheable { get { return GetCmd != null || UpdateCmd != null || GetDiffCmd != null || DeleteCmd != null; } }
+		public override bool Cacheable { get { return GetCmd != null || InsertCmd != null || UpdateCmd != null || GetDiffCmd != null || DeleteCmd != null; } }
 
 		/// <summary>
 		/// Returns null when no row has this ID.
@@ -126,11 +126,52 @@ namespace MELDADEX.AR.DB
 		#endregion
 		#region Update
 		SqlCommand UpdateCmd = null;
+		SqlCommand InsertCmd = null;
 
+		/// <summary>
+		/// A new record is inserted and reads back its ID, a modified one is written by ID; any
+		/// other state writes nothing.
+		/// </summary>
 		public void Update(SqlDatabaseScope scope, doaCategory doa)
 		{
 			DateTime today_ = DateTime.Now;
 			dorCategory rec_ = doa.REC;
+			bool insert_ = rec_.RecState == DataRecState.New || rec_.RecState == DataRecState.NewModified;
+			if (!insert_ && rec_.RecState != DataRecState.Modified) return;
+			if (insert_ && InsertCmd == null) {InsertCmd = scope.Database.GetSqlStringCommand("INSERT INTO Category (HQID, DepartmentID, Name, Code) VALUES (@HQID, @DepartmentID, @Name, @Code); SELECT ID FROM Category WHERE (ID = SCOPE_IDENTITY())");InsertCmd.Parameters.AddRange
+				(new SqlParameter[]
+			    {
+					new SqlParameter("@HQID", SqlDbType.Int),
+					new SqlParameter("@DepartmentID", SqlDbType.Int),
+					new SqlParameter("@Name", SqlDbType.NVarChar, 30),
+					new SqlParameter("@Code", SqlDbType.NVarChar, 20)
+			    });
+			}
+			if (!insert_ && UpdateCmd == null) {UpdateCmd = scope.Database.GetSqlStringCommand("UPDATE Category SET HQID = @HQID, DepartmentID = @DepartmentID, Name = @Name, Code = @Code WHERE (ID = @ID)");UpdateCmd.Parameters.AddRange
+				(new SqlParameter[]
+			    {
+					new SqlParameter("@ID", SqlDbType.Int),
+					new SqlParameter("@HQID", SqlDbType.Int),
+					new SqlParameter("@DepartmentID", SqlDbType.Int),
+					new SqlParameter("@Name", SqlDbType.NVarChar, 30),
+					new SqlParameter("@Code", SqlDbType.NVarChar, 20)
+			    });
+			}
+
+			SqlCommand cmd_ = insert_ ? InsertCmd : UpdateCmd;
+			SmartCommand c = new SmartCommand(cmd_);
+			if (!insert_) c.SetParamValue("@ID", rec_.ID);
+			c.SetParamValue("@HQID", rec_.HQID);
+			c.SetParamValue("@DepartmentID", rec_.DepartmentID);
+			c.SetParamValue("@Name", rec_.Name);
+			c.SetParamValue("@Code", rec_.Code);
+			using (SmartDataReader r = new SmartDataReader(scope.ExecuteReader(cmd_), TABLE_NAME))
+			{
+				// The update returns no row, and fails when no category has this ID.
+				r.TestConcurrency(insert_);
+				if (insert_) rec_.ID = r.GetInt32("ID");
+			}
+			rec_.AcceptChanges();
 		}
 
 		#endregion
