@@ -130,6 +130,46 @@ namespace MELDADEX.AR.DB
         {
             DateTime Now = DateTime.Now;
             dorDepartment dor = doa.REC;
+
+            // New records are inserted and read back their ID, modified ones are written by ID.
+            bool insert = (dor.RecState == DataRecState.New || dor.RecState == DataRecState.NewModified);
+            if (!insert && dor.RecState != DataRecState.Modified)
+                return;
+            if (insert && cmdInsert == null)
+            {
+                // Create Static Command
+                cmdInsert = scope.Database.GetSqlStringCommand("INSERT INTO Department (HQID, Name, Code) VALUES (@HQID, @Name, @Code); SELECT ID FROM Department WHERE (ID = SCOPE_IDENTITY())");
+                cmdInsert.Parameters.AddRange(new SqlParameter[] { 
+                    new SqlParameter("@HQID", System.Data.SqlDbType.Int),
+                    new SqlParameter("@Name", System.Data.SqlDbType.NVarChar, 30),
+                    new SqlParameter("@Code", System.Data.SqlDbType.NVarChar, 20), });
+            }
+            if (!insert && cmdUpdate == null)
+            {
+                // Create Static Command
+                cmdUpdate = scope.Database.GetSqlStringCommand("UPDATE Department SET HQID = @HQID, Name = @Name, Code = @Code WHERE (ID = @ID)");
+                cmdUpdate.Parameters.AddRange(new SqlParameter[] { 
+                    new SqlParameter("@ID", System.Data.SqlDbType.Int),
+                    new SqlParameter("@HQID", System.Data.SqlDbType.Int),
+                    new SqlParameter("@Name", System.Data.SqlDbType.NVarChar, 30),
+                    new SqlParameter("@Code", System.Data.SqlDbType.NVarChar, 20), });
+            }
+
+            SqlCommand cmd = insert ? cmdInsert : cmdUpdate;
+            SmartCommand sCmd = new SmartCommand(cmd);
+            if (!insert)
+                sCmd.SetParamValue("@ID", dor.ID);
+            sCmd.SetParamValue("@HQID", dor.HQID);
+            sCmd.SetParamValue("@Name", dor.Name);
+            sCmd.SetParamValue("@Code", dor.Code);
+            using (SmartDataReader reader = new SmartDataReader(scope.ExecuteReader(cmd), TABLE_NAME))
+            {
+                // The update returns no row, and fails when no department has this ID.
+                reader.TestConcurrency(insert);
+                if (insert)
+                    dor.ID = reader.GetInt32("ID");
+            }
+            dor.AcceptChanges();
         }
 
 
