@@ -235,6 +235,60 @@ WHERE (ID = @ID)");
         {
             DateTime DBTimeStamp = DateTime.Now;
             dorItem dor = doa.REC;
+
+            // A new record is inserted and reads back its ID, a modified one is written by ID; any
+            // other state writes nothing.
+            SqlCommand cmd;
+            switch (dor.RecState)
+            {
+                case DataRecState.New:
+                case DataRecState.NewModified:
+                    if (this.insert_cmd == null)
+                        this.insert_cmd = ItemCommand(scope, "INSERT INTO Item (HQID, ItemType, ItemLookupCode, Description, Inactive, Quantity, Price) VALUES (@HQID, @ItemType, @ItemLookupCode, @Description, @Inactive, @Quantity, @Price); SELECT ID FROM Item WHERE (ID = SCOPE_IDENTITY())");
+                    cmd = this.insert_cmd;
+                    break;
+                case DataRecState.Modified:
+                    if (this.update_cmd == null)
+                        this.update_cmd = ItemCommand(scope, "UPDATE Item SET HQID = @HQID, ItemType = @ItemType, ItemLookupCode = @ItemLookupCode, Description = @Description, Inactive = @Inactive, Quantity = @Quantity, Price = @Price WHERE (ID = @ID)");
+                    cmd = this.update_cmd;
+                    break;
+                default: return;
+            }
+
+            SmartCommand com = new SmartCommand(cmd);
+            com.SetParamValue("@ID", dor.ID);
+            com.SetParamValue("@HQID", dor.HQID);
+            com.SetParamEnumValue("@ItemType", dor.ItemType);
+            com.SetParamValue("@ItemLookupCode", dor.ItemLookupCode);
+            com.SetParamValue("@Description", dor.Description);
+            com.SetParamValue("@Inactive", dor.Inactive);
+            com.SetParamValue("@Quantity", dor.Quantity);
+            com.SetParamValue("@Price", dor.Price);
+
+            using (SmartDataReader reader = new SmartDataReader(scope.ExecuteReader(cmd), TABLE_NAME))
+            {
+                // The insert returns the new row; the update returns none and fails when no row
+                // has this ID.
+                reader.TestConcurrency(cmd == this.insert_cmd);
+                if (cmd == this.insert_cmd) dor.ID = reader.GetInt32("ID");
+            }
+            dor.AcceptChanges();
+        }
+
+        private static SqlCommand ItemCommand(SqlDatabaseScope scope, string sql)
+        {
+            SqlCommand cmd = scope.Database.GetSqlStringCommand(sql);
+            cmd.Parameters.AddRange(new SqlParameter[] {
+                new SqlParameter("@ID", SqlDbType.Int),
+                new SqlParameter("@HQID", SqlDbType.Int),
+                new SqlParameter("@ItemType", SqlDbType.Int),
+                new SqlParameter("@ItemLookupCode", SqlDbType.NVarChar, 25),
+                new SqlParameter("@Description", SqlDbType.NVarChar, 30),
+                new SqlParameter("@Inactive", SqlDbType.Bit),
+                new SqlParameter("@Quantity", SqlDbType.Decimal),
+                new SqlParameter("@Price", SqlDbType.Money),
+            });
+            return cmd;
         }
         #endregion
 
