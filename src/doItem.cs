@@ -166,13 +166,14 @@ WHERE (ID = @ID)");
 
         #region Data Resolvers
         /// <summary>
-        /// Shared by the single-row Get and every list read. Only ID, type, lookup code,
+        /// Shared by the single-row Get and every list read. Only ID, HQID, type, lookup code,
         /// description, Inactive, quantity and price are copied, although the queries select many
         /// more columns. The row must contain the computed ItemTypeList column.
         /// </summary>
         internal static void FillReader(SmartDataReader reader, dorItemBase dor)
         {
             dor.ID = reader.GetInt32("ID");
+            dor.HQID = reader.GetInt32("HQID");
             int itemType;
 
             // ItemTypeList comes from the CASE in the SELECT. For example, ItemType 1 gives "S/N",
