@@ -78,6 +78,7 @@ namespace MELDADEX.AR.DB {
 			dor.PhoneNumber = reader.GetString("PhoneNumber");
 			dor.MobileNumber = reader.GetString("MobileNumber");
 			dor.EMail = reader.GetString("EMail");
+			dor.LoginID = reader.GetNullInt32("LoginID");
 		}
 		
 		public dolRecord<dorAccountManager> GetList(SqlDatabaseScope scope, rrTableQuery query, int ID, string param) {
