@@ -85,6 +85,7 @@ namespace MELDADEX.AR.DB
                     address.Country = reader.GetString("Country");
                     address.Phone = reader.GetString("PhoneNumber");
                     address.EMail = reader.GetString("EMail");
+                    link.StoreID = reader.GetInt32("StoreID");
                     links.Add(link);
                 }
             }
