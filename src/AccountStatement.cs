@@ -92,8 +92,8 @@ namespace MELDADEX.AR.DB
 	
 
 					bbSelect.Filter += string.Format(
-@" AND A.StoreID={0} OR
-        A.ID IN(Select AccountID From AR_ACCOUNTLINK AL
+@" AND A.AccountID IN(Select ID From AR_Account Where StoreID={0}) OR
+        A.AccountID IN(Select AccountID From AR_ACCOUNTLINK AL
         INNER JOIN CUSTOMER C ON AL.LINKID= C.AUTOID AND AL.LINKTYPE= 1 WHERE
                          C.syncGuid In(Select GC.SyncGuid FROM GlobalCatalog GC where
                             GC.TABLENAME= 'CUSTOMER' AND GC.STOREID={0} AND GC.IsActive=1))",
@@ -102,8 +102,8 @@ namespace MELDADEX.AR.DB
 				else
 				{
 					bbSelect.Filter = string.Format(
-@" A.StoreID={0} OR
-        A.ID IN(Select AccountID From AR_ACCOUNTLINK AL
+@" A.AccountID IN(Select ID From AR_Account Where StoreID={0}) OR
+        A.AccountID IN(Select AccountID From AR_ACCOUNTLINK AL
         INNER JOIN CUSTOMER C ON AL.LINKID= C.AUTOID AND AL.LINKTYPE= 1 WHERE
                          C.syncGuid In(Select GC.SyncGuid FROM GlobalCatalog GC where
                             GC.TABLENAME= 'CUSTOMER' AND GC.STOREID={0} AND GC.IsActive=1))",
