@@ -20,7 +20,7 @@ namespace AR.DB.Tests
 		{
 		}
 
-		public Db(string name, bool install = true)
+		internal Db(string name, bool install = true)
 		{
 			Name = name;
 			using (var master = new SqlDatabaseScope(ConnectionString("master")))
