@@ -42,9 +42,9 @@ namespace MELDADEX.AR.DB {
         /// within the given parameter
         /// </summary>
         internal static bool HasCentralAwareStoreFilter(string parameter) {
-            // Null counts as empty and gives false. Digits must follow the colon directly, so
-            // "storeID:28" matches but "storeID: 28" does not.
-            return Regex.IsMatch(parameter ?? "", @"storeID:\d+", RegexOptions.IgnoreCase);
+            // Null counts as empty and gives false. Spaces may follow the colon, so both
+            // "storeID:28" and "storeID: 28" match, as GetRequestedStoreID reads them.
+            return Regex.IsMatch(parameter ?? "", @"storeID:\s*\d+", RegexOptions.IgnoreCase);
         }
     }
 }

@@ -11,7 +11,7 @@ namespace AR.DB.Tests
 		[Theory]
 		[InlineData("storeID:28", true, 28)]
 		[InlineData("STOREID:7", true, 7)]
-		[InlineData("storeID: 28", false, 28)]
+		[InlineData("storeID: 28", true, 28)]
 		[InlineData("storeID:x", false, 0)]
 		[InlineData("nothing", false, 0)]
 		public void StoreFilterMatchesAndParses(string parameter, bool match, int store)
