@@ -340,8 +340,8 @@ namespace MELDADEX.AR.DB
 		}
 
 		/// <summary>
-		/// Lists non-voided statements that close on the given calendar day, ordered by account
-		/// number.
+		/// Lists non-voided statements that close on the given calendar day, of accounts with the
+		/// given statement delivery method, ordered by account number.
 		/// </summary>
 		public recAccountStatement[] GetPrint(SqlDatabaseScope scope, rrTableQuery query, DateTime closingDate, int delivery, int? printCount)
 		{
@@ -352,7 +352,8 @@ namespace MELDADEX.AR.DB
 			// AR_Statement S
 			// INNER JOIN AR_ACCOUNT A ON A.ID = S.AccountID
 			//
-			// Where Statement closing date equals target date, and is not void
+			// Where Statement closing date equals target date, and is not void,
+			// and the account's statement delivery is the one asked for
 			//--------------------------------------------------
 
 			var bbSelect = new rrSelectQuery(
@@ -364,7 +365,7 @@ namespace MELDADEX.AR.DB
 			bbSelect.Order = "A.Number";
 
             // Both sides are cut to DATE, so a time part on either side does not stop a match.
-            bbSelect.Filter = @"(Convert(DATE, S.ClosingDate) =  Convert(DATE, @SD)) AND (S.Voided = 0)";
+            bbSelect.Filter = @"(Convert(DATE, S.ClosingDate) =  Convert(DATE, @SD)) AND (S.Voided = 0) AND (A.StatementDelivery = @SM)";
 
             //for selecting customer accounts of current store in selected hq for day end
             if (StoreFilterHelper.HasCentralAwareStoreFilter(query.Parameter))
@@ -396,7 +397,7 @@ namespace MELDADEX.AR.DB
 
             }
 
-			// @SD supplies the closing date that the day comparison uses.
+			// @SD supplies the closing date that the day comparison uses, @SM the delivery method.
 			bbSelect.Parameters = new [] 
 			{
 				new SqlParamValue("@SD", closingDate),

@@ -142,6 +142,13 @@ namespace AR.DB.Tests
 				Assert.Equal("statements@example.com", second.StatementAddress);
 				Assert.Equal(4, second.Number);
 				Assert.Equal(day.AddMonths(-1).AddDays(1), second.StartingDate);
+
+				var post = new dorAccount { Number = "S" + Unique(), Name = "By post", StatementDelivery = (StatementDeliveryMethod)1 };
+				new doAccount().Update(scope, new doaAccount(post));
+				statements.Insert(scope, Statement(post.ID, 1, day, 6m));
+				Assert.DoesNotContain(statements.GetPrint(scope, query, day, 0, null), p => p.AccountID == post.ID);
+				Assert.Equal(new[] { post.ID }, statements.GetPrint(scope, query, day, 1, null)
+					.Select(p => p.AccountID).Where(id => id == post.ID || id == byEmail || id == byAddress));
 			}
 		}
 
