@@ -112,8 +112,8 @@ namespace MELDADEX.AR.DB {
 				for (int i = 0; i < filterItems.Length; i++) {
 					rrFilterConditionSql filter = filterItems[i];
 
-					// One parameter per field, shared by every column in that field's OR group.
-					string fieldParam = "@" + filter.Field;
+					// One parameter per filter, shared by every column in that field's OR group.
+					string fieldParam = "@" + filter.Field + i;
 					string fieldValue = AppendWildcards(filter);
 
 					string f = null;
@@ -246,11 +246,11 @@ namespace MELDADEX.AR.DB {
 				bool filter_ = !String.IsNullOrEmpty(selectSpec.Filter);
 				if (filter_)
 					selectSpec.Filter +=
-						String.Format(@" AND A.StoreID={0} OR
+						String.Format(@" AND (A.StoreID={0} OR
         A.ID IN(Select AccountID From AR_ACCOUNTLINK AL
         INNER JOIN CUSTOMER C ON AL.LINKID= C.AUTOID AND AL.LINKTYPE= 1 WHERE
                          C.syncGuid In(Select GC.SyncGuid FROM GlobalCatalog GC where
-                            GC.TABLENAME= 'CUSTOMER' AND GC.STOREID={0} AND GC.IsActive=1))", StoreFilterHelper.GetRequestedStoreID(query.Parameter));
+                            GC.TABLENAME= 'CUSTOMER' AND GC.STOREID={0} AND GC.IsActive=1)))", StoreFilterHelper.GetRequestedStoreID(query.Parameter));
 				else
 					selectSpec.Filter = String.Format(@" A.StoreID={0} OR
         A.ID IN(Select AccountID From AR_ACCOUNTLINK AL
@@ -311,11 +311,11 @@ namespace MELDADEX.AR.DB {
 				bool filter_ = !String.IsNullOrEmpty(selectSpec.Filter);
 				if (filter_)
 					selectSpec.Filter +=
-						String.Format(@" AND A.StoreID={0} OR
+						String.Format(@" AND (A.StoreID={0} OR
         A.ID IN(Select AccountID From AR_ACCOUNTLINK AL
         INNER JOIN CUSTOMER C ON AL.LINKID= C.AUTOID AND AL.LINKTYPE= 1 WHERE
                          C.syncGuid In(Select GC.SyncGuid FROM GlobalCatalog GC where
-                            GC.TABLENAME= 'CUSTOMER' AND GC.STOREID={0} AND GC.IsActive=1))", StoreFilterHelper.GetRequestedStoreID(query.Parameter));
+                            GC.TABLENAME= 'CUSTOMER' AND GC.STOREID={0} AND GC.IsActive=1)))", StoreFilterHelper.GetRequestedStoreID(query.Parameter));
 				else
 					selectSpec.Filter = String.Format(@" A.StoreID={0} OR
         A.ID IN(Select AccountID From AR_ACCOUNTLINK AL

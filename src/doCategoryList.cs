@@ -74,8 +74,9 @@ namespace MELDADEX.AR.DB
                 for (int i = 0; i < filters.Length; i++)
                 {
                     rrFilterConditionSql item = filters[i];
-                    // Each filter's parameter is named after its field, e.g. Name gives @Name.
-                    string param = "@" + item.Field;
+                    // Each filter's parameter is named after its field and position, e.g. Name
+                    // first gives @Name0.
+                    string param = "@" + item.Field + i;
                     string value = _PrepareFilterValue(item);
                     string filter = null;
 

@@ -74,9 +74,9 @@ namespace MELDADEX.AR.DB
             if (query.SystFilters != null)
                 foreach (rrFilterConditionSql sf in query.SystFilters)
                 {
-                    // The parameter name comes from the field name, so two filters on the same
-                    // field add the same name twice.
-                    paramName = "@" + sf.Field;
+                    // The parameter name comes from the field name and the parameters added so
+                    // far, so two filters on the same field get two names.
+                    paramName = "@" + sf.Field + comm.Parameters.Count;
                     paramValue = AdjustValue(sf);
                     filterSql = null;
 

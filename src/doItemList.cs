@@ -68,7 +68,7 @@ namespace MELDADEX.AR.DB
                 for (int i = 0; i < filter_list.Length; i++)
                 {
                     rrFilterConditionSql filter = filter_list[i];
-                    string param_key = "@" + filter.Field; // must have an @ to work //
+                    string param_key = "@" + filter.Field + i; // must have an @ to work //
                     object param_value = BuildConditionParamValue(filter);
                     string col_null = filter.Field;
                     string sql_filter = BuildConditionSql(filter, param_key, col_null);

@@ -36,9 +36,10 @@ namespace MELDADEX.AR.DB
             {
                 while (reader.Read())
                 {
-                    // Each row fills Code, Description, HQID and the row timestamp from
+                    // Each row fills ID, Code, Description, HQID and the row timestamp from
                     // DBTimeStamp.
                     dorItemTaxBase dor = new dorItemTaxBase();
+                    dor.ID = reader.GetInt32("ID");
                     dor.Code = reader.GetString("Code");
                     dor.Description = reader.GetString("Description");
                     dor.HQID = reader.GetInt32("HQID");
@@ -101,6 +102,7 @@ namespace MELDADEX.AR.DB
                 while (success)
                 {
                     dor = new dorItemTax();
+                    dor.ID = record.GetInt32("ID");
                     dor.Code = record.GetString("Code");
                     dor.Description = record.GetString("Description");
                     break;

@@ -161,6 +161,9 @@ namespace AR.DB.Tests
 				Assert.Equal(new[] { "I5-FND1", "I5-FND2" }, find(rrFilterComparisionOperator.Contains, "Number", "Findm", 0));
 				Assert.Equal(new[] { "I5-FND2" }, find(rrFilterComparisionOperator.EndsWith, "Company", "Beta Findme", 0));
 				Assert.Equal(new[] { "I5-FND1", "I5-FND2" }, find(prefix, "Number", "I5-FND", 2));
+				Assert.Equal(new[] { "I5-FND2" }, doAccountList.Find(scope, new rrTableQuery("AR_Account", "ID", "Number") { SystFilters = new[] {
+					new rrFilterConditionSql { Field = "Number", Operator = rrFilterComparisionOperator.EndsWith, Value = "2" },
+					new rrFilterConditionSql { Field = "Number", Operator = prefix, Value = "I5-FND" } } }).Records.Select(r => r.Number));
 				// the row cap ends with the command
 				Assert.Equal(3, find(prefix, "Number", "I5-FND", 0).Length);
 			}
@@ -203,6 +206,9 @@ namespace AR.DB.Tests
 				var query = new rrTableQuery("AR_Account", "ID", "Number") { Parameter = "storeID:9051" };
 				Assert.Equal(expected, doAccountList.Select(scope, query, null).Select(r => r.ID));
 				Assert.Equal(expected, doAccountList.GetIndexes(scope, query, null));
+				var own1 = new[] { new SqlParamValue("@N", "I5-ST1") };
+				Assert.Equal(new[] { own.ID }, doAccountList.Select(scope, query, "A.Number = @N", own1).Select(r => r.ID));
+				Assert.Equal(new[] { own.ID }, doAccountList.GetIndexes(scope, query, "A.Number = @N", own1));
 			}
 		}
 

@@ -135,7 +135,7 @@ namespace AR.DB.Tests
 				var page = doCategoryList.Get(scope, Query("Category", 2, Like("Code", "C9C-")), ids[2], null);
 				Assert.Equal(new[] { ids[2] }, page.Records.Select(r => r.ID));
 				Assert.Equal((2, 2), (page.Pages, page.PageSize));
-				var found = doCategoryList.Find(scope, Query("Category", 0, Like("Code", "C9C-"), Like("DepartmentID", 9), Like("Other", "x"), Like("Name", "-2", rrFilterComparisionOperator.EndsWith)));
+				var found = doCategoryList.Find(scope, Query("Category", 0, Like("Code", "C9C-"), Like("DepartmentID", 9), Like("Other", "x"), Like("Name", "-2", rrFilterComparisionOperator.EndsWith), Like("Name", "N C9C")));
 				Assert.Equal(new[] { "C9C-2" }, found.Records.Select(r => r.Code));
 				var selected = doCategoryList.Select(scope, Query("Category", 0), "A.Code LIKE @code", new SqlParamValue("@code", "C9C-%"));
 				Assert.Equal(new[] { "N C9C-1", "N C9C-2", "N C9C-3" }, selected.Select(r => r.Name));
@@ -182,7 +182,7 @@ namespace AR.DB.Tests
 				var page = doDepartmentList.Get(scope, Query("Department", 2, Like("Code", "C9D-")), 0, null);
 				Assert.Equal(ids.Take(2), page.Records.Select(r => r.ID));
 				Assert.Equal((2, 2), (page.Pages, page.PageSize));
-				var found = doDepartmentList.Find(scope, Query("Department", 0, Like("Name", "-3", rrFilterComparisionOperator.EndsWith)));
+				var found = doDepartmentList.Find(scope, Query("Department", 0, Like("Name", "-3", rrFilterComparisionOperator.EndsWith), Like("Name", "N C9D")));
 				Assert.Equal(new[] { "C9D-3" }, found.Records.Select(r => r.Code));
 				var selected = doDepartmentList.Select(scope, Query("Department", 0), "A.Code LIKE @code", new SqlParamValue("@code", "C9D-%"));
 				Assert.Equal(new[] { "N C9D-1", "N C9D-2", "N C9D-3" }, selected.Select(r => r.Name));
@@ -220,14 +220,14 @@ namespace AR.DB.Tests
 			using (var scope = db.Scope())
 			{
 				var all = doItemTax.Select(scope, null, 0, null).Records;
-				Assert.Contains(all, r => r.Code == "C9T" && r.Description == "Sales tax" && r.HQID == 6 && r.TimeStamp.Length == 8);
+				Assert.Contains(all, r => r.ID == id && r.Code == "C9T" && r.Description == "Sales tax" && r.HQID == 6 && r.TimeStamp.Length == 8);
 				Assert.Single(doItemTax.Select(scope, null, id, null).Records);
 
 				var taxes = new doItemTax();
 				var one = taxes.GetList(scope, null, id, null).Records.Single();
 				Assert.Equal((id, "C9T", "Sales tax"), (one.ID, one.Code, one.Description));
 				Assert.Contains(taxes.GetList(scope, null, 0, null).Records, r => r.ID == id);
-				Assert.Equal(("C9T", "Sales tax"), (taxes.Get(scope, id).Code, taxes.Get(scope, id).Description));
+				Assert.Equal((id, "C9T", "Sales tax"), (taxes.Get(scope, id).ID, taxes.Get(scope, id).Code, taxes.Get(scope, id).Description));
 				Assert.Null(taxes.Get(scope, -1));
 			}
 		}
@@ -274,6 +274,8 @@ namespace AR.DB.Tests
 				query.SortOrder = new[] { new rrSortOrder { Field = "ItemLookupCode", Descending = true } };
 				Assert.Equal(new[] { "C9P-3", "C9P-2" }, doItemList.Find(scope, query).Records.Select(r => r.ItemLookupCode));
 				Assert.Equal(3, doItemList.Find(scope, Query("Item", 0, Like("ItemLookupCode", "C9P-"))).Records.Length);
+				Assert.Equal(new[] { "C9P-3" }, doItemList.Find(scope, Query("Item", 0, Like("ItemLookupCode", "-3", rrFilterComparisionOperator.EndsWith),
+					Like("ItemLookupCode", "C9P-"))).Records.Select(r => r.ItemLookupCode));
 
 				Assert.Null(doItemList.Get(scope, query, 0, "x"));
 				Assert.Null(doItemList.Get(scope, query, -5, "0"));
