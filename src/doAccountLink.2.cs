@@ -101,9 +101,9 @@ namespace MELDADEX.AR.DB
             SmartCommand command;
             object result;
 
-            // Built once per instance; its SQL text and parameter type follow the ID passed on
-            // that first call.
-            if (_getIDCommand == null)
+            // Built once per instance, and again when the ID passed is of the other kind (int or
+            // Guid); its SQL text and parameter type follow that ID.
+            if (_getIDCommand == null || _getIDCommand.Parameters["@ID"].SqlDbType != (ID is Int32 ? SqlDbType.Int : SqlDbType.UniqueIdentifier))
             {
                 string sql;
                 sql = "SELECT AccountID FROM AR_AccountLink WHERE (LinkID = @ID) AND (LinkType = @LT)";
@@ -137,19 +137,20 @@ namespace MELDADEX.AR.DB
         public void Insert(SqlDatabaseScope scope, object ID, AccountLinkType type, int accountID)
         {
             SmartCommand command;
-            if (_insertCommand == null)
+            // Built again when the ID passed is of the other kind (int or Guid) than the last one.
+            if (_insertCommand == null || _insertCommand.Parameters["@LinkID"].SqlDbType != (ID is Guid ? SqlDbType.UniqueIdentifier : SqlDbType.Int))
             {
                 string linkValue;
                 string sql;
                 // A GUID is resolved to the highest AutoID carrying that SyncGuid. With no match
-                // it becomes 0.
+                // it becomes 0, and no link is inserted for it.
                 linkValue = (ID is int ? "@LinkID" : "(SELECT Isnull(Max(AUTOID),0) FROM CUSTOMER WHERE SYNCGUID=@LinkID)");
 
                 sql = "if exists (SELECT * FROM AR_AccountLink WHERE (LinkID = " + linkValue + ") AND (LinkType = @LinkType))" +
                     "\r\n                UPDATE AR_AccountLink SET AccountID = @AccountID WHERE (LinkID = " + linkValue + ") AND (LinkType = @LinkType)" +
                     "\r\n                else " +
                     "\r\n                INSERT INTO AR_AccountLink (LinkID, LinkType, AccountID)" +
-                    "\r\n                 SELECT " + linkValue + ",  @LinkType, @AccountID";
+                    "\r\n                 SELECT " + linkValue + ",  @LinkType, @AccountID WHERE " + linkValue + " <> 0";
                 SqlDbType linkType;
                 linkType = SqlDbType.Int;
                 if (ID is Guid)
@@ -173,7 +174,7 @@ namespace MELDADEX.AR.DB
         public void Delete(SqlDatabaseScope scope, object ID, AccountLinkType type)
         {
             SmartCommand command;
-            if (_deleteCommand == null)
+            if (_deleteCommand == null || _deleteCommand.Parameters["@LinkID"].SqlDbType != (ID is Guid ? SqlDbType.UniqueIdentifier : SqlDbType.Int))
             {
                 string linkValue;
                 SqlDbType linkType;

@@ -238,6 +238,13 @@ namespace AR.DB.Tests
 
 				Assert.Equal(0, keyLinks.GetID(scope, -7, AccountLinkType.Customer));
 				Assert.Equal(0, guidLinks.GetID(scope, Guid.NewGuid(), AccountLinkType.Customer));
+
+				// one instance takes an int key after a GUID and the other way round
+				Assert.Equal(second.ID, keyLinks.GetID(scope, guid, AccountLinkType.Customer));
+				keyLinks.Delete(scope, guid, AccountLinkType.Customer);
+				Assert.Equal(0, guidLinks.GetID(scope, guid, AccountLinkType.Customer));
+				guidLinks.Insert(scope, byKey, AccountLinkType.Customer, first.ID);
+				Assert.Equal(first.ID, guidLinks.GetID(scope, byKey, AccountLinkType.Customer));
 			}
 		}
 
