@@ -84,7 +84,7 @@ namespace MELDADEX.AR.DB
           dor.Inactive    = dr.GetBoolean         ("Inactive");
           dor.MLText      = dr.GetNullString      ("MLText");
           dor.DateDueType = (PaymentTermsDateDue) dr.GetInt16("DateDueType");
-          dor.GracePeriod = dr.GetInt16           ("GracePeriod");
+          dor.GracePeriod = dr.GetInt32           ("GracePeriod");
           dor.MinimumPayment = dr.GetDecimal      ("MinimumPayment");
 
     }

@@ -214,7 +214,7 @@ CREATE TABLE AR_PaymentProfile (
 )
 GO
 
--- DateDueType and GracePeriod are read with GetInt16 by Get, hence smallint.
+-- DateDueType is read with GetInt16 by Get, hence smallint; GracePeriod is written and read as int.
 CREATE TABLE AR_PaymentTerms (
     ID int IDENTITY(1,1) PRIMARY KEY,
     DBTimeStamp rowversion,
@@ -224,7 +224,7 @@ CREATE TABLE AR_PaymentTerms (
     Inactive bit NULL,
     MLText nvarchar(max) NULL,
     DateDueType smallint NULL,
-    GracePeriod smallint NULL,
+    GracePeriod int NULL,
     MinimumPayment decimal(19,4) NULL
 )
 GO
