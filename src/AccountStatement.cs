@@ -114,10 +114,10 @@ namespace MELDADEX.AR.DB
 
 			var tsbScrollPaging = new TableSelectBuilder(scope, query, !(ID > 0));
 
-			var rowCount = 0;
-			var pageCount = 0;
+			var pageNumber = 0;
+			var pageSize = 0;
 
-			if (!tsbScrollPaging.BuildPaging(bbSelect, ID, param, out rowCount, out pageCount))
+			if (!tsbScrollPaging.BuildPaging(bbSelect, ID, param, out pageNumber, out pageSize))
 				return null;
 
 			using (var sdr = new SmartDataReader(scope.ExecuteReader(tsbScrollPaging.Command), doAccountStatement.TABLE_NAME))
@@ -132,12 +132,12 @@ namespace MELDADEX.AR.DB
 				}
 			}
 
-			// The row count is recomputed from the rows just read only when paging reported any
-			// rows.
-			if (rowCount > 0)
-				rowCount = tsbScrollPaging.CountPages(bbSelect, dol.Count);
+			// A paged list (page number above 0) reports its number of pages, counted from the rows
+			// just read.
+			if (pageNumber > 0)
+				pageNumber = tsbScrollPaging.CountPages(bbSelect, dol.Count);
 
-			return new dolRecord<dorAccountStatement>(dol.ToArray(), rowCount, pageCount);
+			return new dolRecord<dorAccountStatement>(dol.ToArray(), pageNumber, pageSize);
 		}
 
 		/// <summary>

@@ -58,8 +58,8 @@ namespace MELDADEX.AR.DB
       // method returns null rather than an empty list.
       TableSelectBuilder tsb = new TableSelectBuilder(scope, query, ID <= 0);
 
-      Int32 pageNumber = 0; Int32 pageRecords = 0;
-      if (tsb.BuildPaging(rrq, ID, param, out pageNumber, out pageRecords))
+      Int32 pageNumber = 0; Int32 pageSize = 0;
+      if (tsb.BuildPaging(rrq, ID, param, out pageNumber, out pageSize))
       {
         dorAccountLedgerBase DATA;
         using (SmartDataReader DR = new SmartDataReader(scope.ExecuteReader(
@@ -72,11 +72,10 @@ namespace MELDADEX.AR.DB
           }
         // A page number above zero after paging means the total page count is unknown, so it is
         // counted again using the rows just read.
-        Boolean backPages = pageNumber > 0;
-        if (backPages) pageNumber = tsb.CountPages(rrq, LIST.Count);
+        if (pageNumber > 0) pageNumber = tsb.CountPages(rrq, LIST.Count);
 
         return new dolRecord<dorAccountLedgerBase>(
-          LIST.ToArray(), pageNumber, pageRecords);
+          LIST.ToArray(), pageNumber, pageSize);
       }
       return null;
     }

@@ -47,7 +47,7 @@ namespace MELDADEX.AR.DB {
 		/// </summary>
 		public static dolRecord<dorAccountBase> Get(SqlDatabaseScope scope, rrTableQuery query, int ID, string param) {
 			dorAccountBase dor;
-			int totRecords, pageSizeOut;
+			int pageNumber, pageSize;
 
 			List<dorAccountBase> list = new List<dorAccountBase>();
 
@@ -75,7 +75,7 @@ namespace MELDADEX.AR.DB {
 
 			TableSelectBuilder tsb = new TableSelectBuilder(scope, query, ID <= 0);
 
-			if (!tsb.BuildPaging(selectSpec, ID, param, out totRecords, out pageSizeOut))
+			if (!tsb.BuildPaging(selectSpec, ID, param, out pageNumber, out pageSize))
 				return null;
 
 			using (SmartDataReader dr = new SmartDataReader(scope.ExecuteReader(tsb.Command), "AR_Account")) {
@@ -86,10 +86,10 @@ namespace MELDADEX.AR.DB {
 				}
 			}
 
-			// The page count is only recomputed when BuildPaging returned a positive total, and it
-			// uses the rows actually read.
-			if (totRecords > 0) totRecords = tsb.CountPages(selectSpec, list.Count);
-			return new dolRecord<dorAccountBase>(list.ToArray(), totRecords, pageSizeOut);
+			// The page count takes the place of the page number only when BuildPaging returned a
+			// page number, and it uses the rows actually read.
+			if (pageNumber > 0) pageNumber = tsb.CountPages(selectSpec, list.Count);
+			return new dolRecord<dorAccountBase>(list.ToArray(), pageNumber, pageSize);
 		}
 
 		/// <summary>

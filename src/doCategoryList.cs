@@ -27,11 +27,11 @@ namespace MELDADEX.AR.DB
         public static dolRecord<dorCategoryBase> Get(SqlDatabaseScope scope, rrTableQuery query, int ID, string param)
         {
             dorCategoryBase d;
-            int totalRecordCount = 0, totalPageCount = 0;
+            int pageNumber = 0, pageSize = 0;
 
             rrSelectQuery bq = new rrSelectQuery(LIST_SELECT, " ", TABLE_NAME);
             TableSelectBuilder sQuery = new TableSelectBuilder(scope, query, (ID <= 0));
-            if (sQuery.BuildPaging(bq, ID, param, out totalRecordCount, out totalPageCount) == false)
+            if (sQuery.BuildPaging(bq, ID, param, out pageNumber, out pageSize) == false)
                 return null;
 
             List<dorCategoryBase> list = new List<dorCategoryBase>();
@@ -45,11 +45,11 @@ namespace MELDADEX.AR.DB
                 }
             }
 
-            // The record count is only recomputed when paging reported rows. A zero count is
+            // The page count replaces the page number only when paging reported one. A zero is
             // returned unchanged.
-            if (totalRecordCount > 0)
-                totalRecordCount = sQuery.CountPages(bq, list.Count);
-            return new dolRecord<dorCategoryBase>(list.ToArray(), totalRecordCount, totalPageCount);
+            if (pageNumber > 0)
+                pageNumber = sQuery.CountPages(bq, list.Count);
+            return new dolRecord<dorCategoryBase>(list.ToArray(), pageNumber, pageSize);
         }
 
 

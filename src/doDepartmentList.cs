@@ -27,14 +27,14 @@ namespace MELDADEX.AR.DB
         public static dolRecord<dorDepartmentBase> Get(SqlDatabaseScope scope, rrTableQuery query, int ID, string param)
         {
             dorDepartmentBase dor;
-            int count = 0, pages = 0;
+            int pageNumber = 0, pageSize = 0;
 
             rrSelectQuery select = new rrSelectQuery(LIST_SELECT, BREAK_LINE, TABLE_NAME);
             var builder = new TableSelectBuilder(scope, query, ID <= 0);
 
             // When paging cannot be built, this returns null rather than an empty record, so
             // callers must check for null.
-            if (!builder.BuildPaging(select, ID, param, out count, out pages))
+            if (!builder.BuildPaging(select, ID, param, out pageNumber, out pageSize))
                 return null;
 
             List<dorDepartmentBase> l = new List<dorDepartmentBase>();
@@ -47,12 +47,12 @@ namespace MELDADEX.AR.DB
                     l.Add(dor);
                 }
 
-            // The count is recomputed only when BuildPaging set it above zero. Otherwise the
-            // record carries zero.
-            if (count > 0)
-                count = builder.CountPages(select, l.Count);
+            // The page count replaces the page number only when BuildPaging set it above zero.
+            // Otherwise the record carries zero.
+            if (pageNumber > 0)
+                pageNumber = builder.CountPages(select, l.Count);
 
-            return new dolRecord<dorDepartmentBase>(l.ToArray(), count, pages);
+            return new dolRecord<dorDepartmentBase>(l.ToArray(), pageNumber, pageSize);
         }
 
         /// <summary>

@@ -28,12 +28,12 @@ namespace MELDADEX.AR.DB
             dolRecord<dorItemBase> dol = null;
             var dors = new List<dorItemBase>();
 
-            int num_recs;
-            int num_pages;
+            int pageNumber;
+            int pageSize;
 
             rrSelectQuery sel = new rrSelectQuery(LIST_SELECT, LIST_ORDER, TABLE_NAME);
             TableSelectBuilder builder = new TableSelectBuilder(scope, query, (ID <= 0));
-            if (!builder.BuildPaging(sel, ID, param, out num_recs, out num_pages)) return dol;
+            if (!builder.BuildPaging(sel, ID, param, out pageNumber, out pageSize)) return dol;
             using (SmartDataReader reader = new SmartDataReader(scope.ExecuteReader(builder.Command), TABLE_NAME))
             {
                 while (reader.Read())
@@ -44,11 +44,10 @@ namespace MELDADEX.AR.DB
                 }
             }
 
-            // The record count is recomputed from the rows actually read only when paging reported
-            // records. A count of zero is kept as is.
-            bool readPages = (num_recs > 0);
-            if (readPages) num_recs = builder.CountPages(sel, dors.Count);
-            dol = new dolRecord<dorItemBase>(dors.ToArray(), num_recs, num_pages);
+            // The page count, from the rows actually read, replaces the page number only when
+            // paging reported one. A zero is kept as is.
+            if (pageNumber > 0) pageNumber = builder.CountPages(sel, dors.Count);
+            dol = new dolRecord<dorItemBase>(dors.ToArray(), pageNumber, pageSize);
 
             return dol;
         }
@@ -109,7 +108,7 @@ namespace MELDADEX.AR.DB
                 }
             }
 
-            // Find builds its result without record or page counts.
+            // Find builds its result without page count or page size.
             dolRecord<dorItemBase> dol = new dolRecord<dorItemBase>(dors.ToArray());
 
             return dol;

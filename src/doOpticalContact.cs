@@ -39,11 +39,11 @@ namespace MELDADEX.AR.DB
 
             rrSelectQuery rrSelect = new rrSelectQuery(A_Select);
             rrSelect.Join = A;
-            int page;
-            int totalPages;
+            int pageNumber;
+            int pageSize;
 
             TableSelectBuilder service = new TableSelectBuilder(scope, query, ID <= 0);
-            if (!service.BuildPaging(rrSelect, ID, param, out page, out totalPages))
+            if (!service.BuildPaging(rrSelect, ID, param, out pageNumber, out pageSize))
                 return null;
 
             using (SmartDataReader reader = new SmartDataReader(scope.ExecuteReader(service.Command), TABLE_NAME))
@@ -56,11 +56,12 @@ namespace MELDADEX.AR.DB
                 }
             }
 
-            // With paging on, the page value is recomputed from the number of rows actually read.
-            if (page > 0)
-                page = service.CountPages(rrSelect, paras.Count);
+            // With paging on, the page number gives way to the page count, worked out from the
+            // number of rows actually read.
+            if (pageNumber > 0)
+                pageNumber = service.CountPages(rrSelect, paras.Count);
 
-            return new dolRecord<dorOpticalContactBase>(paras.ToArray(), page, totalPages);
+            return new dolRecord<dorOpticalContactBase>(paras.ToArray(), pageNumber, pageSize);
         }
         
         /// <summary>

@@ -30,7 +30,7 @@ namespace MELDADEX.AR.DB
 			TableSelectBuilder tsb = new TableSelectBuilder(scope, query);
 			// Returns null rather than an empty list when paging cannot be built, so callers must
 			// check for null.
-			int totalRow, pageNumber; if (tsb.BuildPaging(select, ID, param, out totalRow, out pageNumber) == false) return null;
+			int pageNumber, pageSize; if (tsb.BuildPaging(select, ID, param, out pageNumber, out pageSize) == false) return null;
 
 			// Process
 			dorSupplierBase dor;
@@ -42,11 +42,11 @@ namespace MELDADEX.AR.DB
 					LoadDor(reader, dor);
 					list.Add(dor);
 				}
-			// The total is recomputed from the rows actually read only when it is positive; zero
-			// is passed through unchanged.
-			if (totalRow > 0) totalRow = tsb.CountPages(select, list.Count);
+			// The page count, from the rows actually read, replaces the page number only when that
+			// is positive; zero is passed through unchanged.
+			if (pageNumber > 0) pageNumber = tsb.CountPages(select, list.Count);
 
-			return new dolRecord<dorSupplierBase>(list.ToArray(), totalRow, pageNumber);
+			return new dolRecord<dorSupplierBase>(list.ToArray(), pageNumber, pageSize);
 		}
 
 		/// <summary>
@@ -80,7 +80,7 @@ namespace MELDADEX.AR.DB
 					list.Add(dor);
 				}
 
-			// Unlike Select, this result carries no row total or page number.
+			// Unlike Select, this result carries no page count or page size.
 			return new dolRecord<dorSupplier>(list.ToArray());
 		}
 
