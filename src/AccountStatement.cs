@@ -33,7 +33,7 @@ namespace MELDADEX.AR.DB
 			// The period starts the day after the previous closing, so a previous closing on day
 			// 30 gives a start on day 1 of the next month. It is null for an account's first
 			// statement, which has no previous date.
-			get { return (PreviousDate.HasValue ? (DateTime?)PreviousDate.Value.AddDays(1) : null); }
+			get { return (PreviousDate.HasValue ? PreviousDate.Value.AddDays(1) : null); }
 		}
 	}
 	#endregion
@@ -114,8 +114,8 @@ namespace MELDADEX.AR.DB
 
 			var tsbScrollPaging = new TableSelectBuilder(scope, query, !(ID > 0));
 
-			var pageNumber = 0;
-			var pageSize = 0;
+			int pageNumber;
+			int pageSize;
 
 			if (!tsbScrollPaging.BuildPaging(bbSelect, ID, param, out pageNumber, out pageSize))
 				return null;

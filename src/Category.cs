@@ -134,7 +134,6 @@ namespace MELDADEX.AR.DB
 		/// </summary>
 		public void Update(SqlDatabaseScope scope, doaCategory doa)
 		{
-			DateTime today_ = DateTime.Now;
 			dorCategory rec_ = doa.REC;
 			bool insert_ = rec_.RecState == DataRecState.New || rec_.RecState == DataRecState.NewModified;
 			if (!insert_ && rec_.RecState != DataRecState.Modified) return;

@@ -573,9 +573,9 @@ namespace MELDADEX.AR.DB
 			// yields 0. With nullable true it yields null, which tells "no entries" apart from
 			// entries that net to zero.
 			if (Convert.IsDBNull(obj))
-				return nullable ? null : new decimal?(0.0m);
+				return nullable ? null : 0.0m;
 
-			return new decimal?(Convert.ToDecimal(obj));		
+			return Convert.ToDecimal(obj);		
 		}
 
 		/// <summary>
@@ -620,9 +620,9 @@ namespace MELDADEX.AR.DB
 
 			// As in CalcNetChange, an empty result becomes null or 0 depending on nullable.
 			if (Convert.IsDBNull(obj))
-				return nullable ? null : new decimal?(0.0m);
+				return nullable ? null : 0.0m;
 
-			return new decimal?(Convert.ToDecimal(obj));
+			return Convert.ToDecimal(obj);
 		}
 
 		/// <summary>

@@ -21,7 +21,7 @@ namespace MELDADEX.AR.DB
         /// </summary>
         public dolRecord<dorAccountLedgerApplication> GetList(SqlDatabaseScope scope, int ID)
         {
-            dorAccountLedgerApplication dor = null;
+            dorAccountLedgerApplication dor;
             decimal num;
             List<dorAccountLedgerApplication> list = new List<dorAccountLedgerApplication>();
             if (this._sqlcmdgetlist == null)

@@ -58,7 +58,7 @@ namespace MELDADEX.AR.DB
       // method returns null rather than an empty list.
       TableSelectBuilder tsb = new TableSelectBuilder(scope, query, ID <= 0);
 
-      Int32 pageNumber = 0; Int32 pageSize = 0;
+      Int32 pageNumber; Int32 pageSize;
       if (tsb.BuildPaging(rrq, ID, param, out pageNumber, out pageSize))
       {
         dorAccountLedgerBase DATA;
@@ -115,8 +115,7 @@ namespace MELDADEX.AR.DB
       using (SmartDataReader DR = new SmartDataReader(scope.ExecuteReader(
         _SELECT), TABLE_NAME))
       {
-        Boolean found = DR.Read();
-        if(found)
+        if(DR.Read())
         {
           DORA = new dorAccountLedger();
           Field(DR, DORA);
@@ -205,8 +204,7 @@ namespace MELDADEX.AR.DB
       }
 
       // Without detail lines, the write of the header is the whole update.
-      Boolean executed = doa.Detail != null;
-      if (!executed) return;
+      if (doa.Detail == null) return;
 
       List<dorAccountLedgerDetailBase> llist =
         new List<dorAccountLedgerDetailBase>();
@@ -460,10 +458,7 @@ namespace MELDADEX.AR.DB
       cmd.SetParamValue("@ID", ID);
       // A missing From or DateTime.MinValue falls back to SqlDateTime.MinValue. The year 1 lies
       // outside the range of SQL datetime and could not be sent.
-      Boolean setFrom = From.HasValue ? 
-        !From.Value.Equals(DateTime.MinValue) : 
-        false;
-      if (setFrom) cmd.SetParamValue("@From", From.Value);
+      if (From.HasValue && !From.Value.Equals(DateTime.MinValue)) cmd.SetParamValue("@From", From.Value);
       else cmd.SetParamValue("@From", SqlDateTime.MinValue.Value);
       cmd.SetParamValue("@To", To);
 

@@ -36,7 +36,7 @@ namespace MELDADEX.AR.DB
         public dolRecord<dorAccountLinkExt> GetList(SqlDatabaseScope scope, int ID, bool optical)
         {
             dorAccountLinkExt link;
-            int counter = default(int);
+            int counter;
             StringBuilder sql;
             SqlCommand command;
             bool isSqlServer;

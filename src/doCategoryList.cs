@@ -27,7 +27,7 @@ namespace MELDADEX.AR.DB
         public static dolRecord<dorCategoryBase> Get(SqlDatabaseScope scope, rrTableQuery query, int ID, string param)
         {
             dorCategoryBase d;
-            int pageNumber = 0, pageSize = 0;
+            int pageNumber, pageSize;
 
             rrSelectQuery bq = new rrSelectQuery(LIST_SELECT, " ", TABLE_NAME);
             TableSelectBuilder sQuery = new TableSelectBuilder(scope, query, (ID <= 0));

@@ -86,8 +86,7 @@ namespace MELDADEX.AR.DB
             using (SmartDataReader reader = new SmartDataReader(scope.ExecuteReader(cmdGet), TABLE_NAME))
             {
                 // Only the first row is read. Returns null when no department has this ID.
-                bool hasRow = reader.Read();
-                if (hasRow)
+                if (reader.Read())
                 {
                     dor = new dorDepartment();
                     Read(reader, dor);
@@ -128,7 +127,6 @@ namespace MELDADEX.AR.DB
 
         public void Update(SqlDatabaseScope scope, doaDepartment doa)
         {
-            DateTime Now = DateTime.Now;
             dorDepartment dor = doa.REC;
 
             // New records are inserted and read back their ID, modified ones are written by ID.

@@ -27,7 +27,7 @@ namespace MELDADEX.AR.DB
         public static dolRecord<dorDepartmentBase> Get(SqlDatabaseScope scope, rrTableQuery query, int ID, string param)
         {
             dorDepartmentBase dor;
-            int pageNumber = 0, pageSize = 0;
+            int pageNumber, pageSize;
 
             rrSelectQuery select = new rrSelectQuery(LIST_SELECT, BREAK_LINE, TABLE_NAME);
             var builder = new TableSelectBuilder(scope, query, ID <= 0);

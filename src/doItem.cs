@@ -151,13 +151,10 @@ WHERE (ID = @ID)");
             dorItem dor = null;
             using (SmartDataReader reader = new SmartDataReader(scope.ExecuteReader(select_cmd), TABLE_NAME))
             {
-                // The break makes this loop run at most once, so only the first row is used.
-                bool success = reader.Read();
-
-                while (success) {
+                // Only the first row is used.
+                if (reader.Read()) {
                     dor = new dorItem();
                     FillReader(reader, dor);
-                    break;
                 }
             }
             return dor;
@@ -174,29 +171,14 @@ WHERE (ID = @ID)");
         {
             dor.ID = reader.GetInt32("ID");
             dor.HQID = reader.GetInt32("HQID");
-            int itemType;
 
             // ItemTypeList comes from the CASE in the SELECT. For example, ItemType 1 gives "S/N",
             // 3 gives "K", and any unlisted code gives an empty string.
             dor.ItemTypeList = reader.GetNullString("ItemTypeList");
 
-            int rawItemType = reader.GetInt32("ItemType");
-            // Every case maps to itself and the default passes the raw value through, so any
-            // integer reaches the enum cast unchanged. A C# enum cast does not throw for values
-            // that have no named member.
-            switch (rawItemType)
-            {
-                case 1: itemType = 1; break;
-                case 3: itemType = 3; break;
-                case 5: itemType = 5; break;
-                case 6: itemType = 6; break;
-                case 7: itemType = 7; break;
-                case 9: itemType = 9; break;
-                case 0: itemType = 0; break;
-                default: itemType = rawItemType; break;
-            }
-
-            dor.ItemType = (ItemTypeEnum)(itemType);
+            // Any integer reaches the enum unchanged. A C# enum cast does not throw for values that
+            // have no named member.
+            dor.ItemType = (ItemTypeEnum)reader.GetInt32("ItemType");
 
             dor.ItemLookupCode = reader.GetNullString("ItemLookupCode");
             dor.Description = reader.GetNullString("Description");
@@ -234,7 +216,6 @@ WHERE (ID = @ID)");
         /// <summary />
         public void Update(SqlDatabaseScope scope, doaItem doa)
         {
-            DateTime DBTimeStamp = DateTime.Now;
             dorItem dor = doa.REC;
 
             // A new record is inserted and reads back its ID, a modified one is written by ID; any

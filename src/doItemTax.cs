@@ -98,14 +98,12 @@ namespace MELDADEX.AR.DB
             using (SmartDataReader record = new SmartDataReader(scope.ExecuteReader(this.get_cmd), TABLE_NAME))
             {
                 // At most one row is read, and null is returned when no tax code has this ID.
-                bool success = record.Read();
-                while (success)
+                if (record.Read())
                 {
                     dor = new dorItemTax();
                     dor.ID = record.GetInt32("ID");
                     dor.Code = record.GetString("Code");
                     dor.Description = record.GetString("Description");
-                    break;
                 }
             }
             return dor;

@@ -96,8 +96,7 @@ namespace MELDADEX.AR.DB
             using (SmartDataReader reader = new SmartDataReader(scope.ExecuteReader(_SelectWitheContactAddressCommand), TABLE_NAME))
             {
                 // Only the first row is used, because A.ID selects at most one contact.
-                bool read = reader.Read();
-                if (read)
+                if (reader.Read())
                 {
                     dor = new dorOpticalContact();
                     Fill(reader, dor);

@@ -19,8 +19,7 @@ namespace MELDADEX.AR.DB
             SqlCommand command = scope.Database.GetSqlStringCommand("SELECT ID FROM RROPT_Order WHERE RMSOrderID = @ID");
             scope.Database.AddParameter(command, "@ID", ID);
             object result = scope.ExecuteScalar(command);
-            bool isNull = Convert.IsDBNull(result);
-            return isNull
+            return Convert.IsDBNull(result)
                 ? 0
                 : Convert.ToInt32(result);
         }

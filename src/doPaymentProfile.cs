@@ -107,11 +107,9 @@ namespace MELDADEX.AR.DB
                if (dor == null)
                     throw new ArgumentNullException("record");
                
-               DataRecState dorMode = dor.RecState;
-
                // New and NewModified both insert, so a copy gets a new ID and stamp. Modified updates.
                // Any other state writes nothing and does not raise an error.
-               switch (dorMode)
+               switch (dor.RecState)
                {
                     case DataRecState.New:
                     case DataRecState.NewModified:

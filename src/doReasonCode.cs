@@ -61,7 +61,6 @@ namespace MELDADEX.AR.DB
 			// executed.
 			cmd = new SmartCommand(r_SelectCommand);
 			cmd.SetParamValue("@ID", ID);
-			record = null;
 
 			// fill up the data-record
 			using (SmartDataReader dr =

@@ -27,7 +27,7 @@ namespace MELDADEX.AR.DB
         {
             if (index < 1 || index > 5) return;
 
-            string where = string.Empty;
+            string where;
             // A Guid ID matches on SyncGuid, and any other value matches on the integer ID.
             if (ID is Guid)
                 where = "SyncGuid=@ID";
@@ -155,9 +155,7 @@ namespace MELDADEX.AR.DB
             scope.Database.AddParameter(cmd, "@SyncGuid", customerSyncGuid);
             scope.Database.AddParameter(cmd, "@ID", account.ID);
 
-            int objectID = Convert.ToInt32(scope.ExecuteScalar(cmd));
-
-            return objectID;
+            return Convert.ToInt32(scope.ExecuteScalar(cmd));
         }
     }
 }

@@ -16,8 +16,7 @@ namespace MELDADEX.AR.DB
             SqlCommand command = scope.Database.GetSqlStringCommand("SELECT ID FROM [Order] WHERE ReceiptNumber = @ReceiptNumber");
             scope.Database.AddParameter(command, "@ReceiptNumber", number);
             object result = scope.ExecuteScalar(command);
-            bool isNull = Convert.IsDBNull(result);
-            return isNull
+            return Convert.IsDBNull(result)
                 ? 0
                 : Convert.ToInt32(result);
         }
@@ -30,8 +29,7 @@ namespace MELDADEX.AR.DB
             SqlCommand command = scope.Database.GetSqlStringCommand("SELECT ID FROM [Transaction] WHERE ReceiptNumber = @ReceiptNumber");
             scope.Database.AddParameter(command, "@ReceiptNumber", number);
             object result = scope.ExecuteScalar(command);
-            bool isNull = Convert.IsDBNull(result);
-            return isNull
+            return Convert.IsDBNull(result)
                 ? 0
                 : Convert.ToInt32(result);
         }

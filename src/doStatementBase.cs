@@ -74,16 +74,7 @@ namespace MELDADEX.AR.DB
 			// A null From and DateTime.MinValue both mean no lower bound. Year 1 is outside the
 			// SQL Server datetime range, which begins in 1753, so SqlDateTime.MinValue is bound
 			// instead.
-			bool fromValue;
-			if (From.HasValue)
-			{
-				DateTime dt = From.Value;
-				fromValue = dt.Equals(DateTime.MinValue) == false;
-			}
-			else
-				fromValue = false;
-
-			if (fromValue)
+			if (From.HasValue && From.Value.Equals(DateTime.MinValue) == false)
 			{
 				sqlCommand.SetParamValue("@From", From.Value);
 			}

@@ -410,7 +410,6 @@ namespace MELDADEX.AR.DB
         /// </summary>
         public recAccount GetRecord()
         {
-            recAccount account2;
             // ID comes from dorBase, and the rest from this class and dorAccountBase.
             recAccount account = new recAccount {
                 ID = base.ID,
@@ -471,8 +470,7 @@ namespace MELDADEX.AR.DB
                 DateOpened = this.DateOpened,
                 LastActivity = this.LastActivity
             };
-            account2 = account;
-            return account2;
+            return account;
         }
     }
 }

@@ -28,10 +28,9 @@ namespace MELDADEX.AR.DB
         {
             get
             {
-                var pDate = PreviousDate;
-                return pDate.HasValue
-                    ? pDate.Value.AddDays(1)
-                    : (DateTime?)null;
+                return PreviousDate.HasValue
+                    ? PreviousDate.Value.AddDays(1)
+                    : null;
             }
         }
     }

@@ -26,8 +26,6 @@ namespace MELDADEX.AR.DB
         /// </summary>
         public static int Insert(SqlDatabaseScope scope, dorAuditEntry dor)
         {
-            int intRetVal;
-
             // generate commands
             System.Data.SqlClient.SqlCommand insertCommand = scope.Database.GetSqlStringCommand("INSERT INTO AR_AuditEntry (TimeStamp, UserID, StoreID, StoreUserID) VALUES (GETDATE(), @UserID, @StoreID, @StoreUserID); SELECT ID, TimeStamp FROM AR_AuditEntry WHERE (ID = SCOPE_IDENTITY())");
 
@@ -43,9 +41,7 @@ namespace MELDADEX.AR.DB
                 dor.ID = reader.GetInt32("ID");
                 dor.TimeStamp = reader.GetDateTime("TimeStamp");
             }
-            intRetVal = dor.ID;
-            
-            return intRetVal;
+            return dor.ID;
         }
     }
 }
