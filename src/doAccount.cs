@@ -567,15 +567,15 @@ namespace MELDADEX.AR.DB
 
 			smart.SetParamValue("@To", To); 
 
-			object obj = scope.ExecuteScalar(NetChange);
+			object sum = scope.ExecuteScalar(NetChange);
 
 			// SUM over no matching rows returns NULL, not 0. With nullable false an empty period
 			// yields 0. With nullable true it yields null, which tells "no entries" apart from
 			// entries that net to zero.
-			if (Convert.IsDBNull(obj))
+			if (Convert.IsDBNull(sum))
 				return nullable ? null : 0.0m;
 
-			return Convert.ToDecimal(obj);		
+			return Convert.ToDecimal(sum);		
 		}
 
 		/// <summary>
@@ -616,13 +616,13 @@ namespace MELDADEX.AR.DB
 
 			smart.SetParamValue("@To", To); 
 
-			object obj = scope.ExecuteScalar(Due);
+			object sum = scope.ExecuteScalar(Due);
 
 			// As in CalcNetChange, an empty result becomes null or 0 depending on nullable.
-			if (Convert.IsDBNull(obj))
+			if (Convert.IsDBNull(sum))
 				return nullable ? null : 0.0m;
 
-			return Convert.ToDecimal(obj);
+			return Convert.ToDecimal(sum);
 		}
 
 		/// <summary>

@@ -22,7 +22,7 @@ namespace MELDADEX.AR.DB
         public dolRecord<dorAccountLedgerApplication> GetList(SqlDatabaseScope scope, int ID)
         {
             dorAccountLedgerApplication dor;
-            decimal num;
+            decimal amount;
             List<dorAccountLedgerApplication> list = new List<dorAccountLedgerApplication>();
             if (this._sqlcmdgetlist == null)
             {
@@ -49,13 +49,13 @@ namespace MELDADEX.AR.DB
                     {
                         dor.Amount = reader.GetDecimal("AppliedAmount");
                         dor.AmountACY = reader.GetDecimal("AmountACY");
-                        num = reader.GetDecimal("Amount");
-                        if (num != decimal.Zero)
+                        amount = reader.GetDecimal("Amount");
+                        if (amount != decimal.Zero)
                         {
                             // LCY is prorated by the share applied: Amount 100, AmountLCY 80 and
                             // applied 25 give 20. When Amount is zero, AmountLCY keeps its
                             // default.
-                            dor.AmountLCY = (reader.GetDecimal("AmountLCY") * dor.Amount) / num;
+                            dor.AmountLCY = (reader.GetDecimal("AmountLCY") * dor.Amount) / amount;
                         }
                     }
                     else

@@ -57,8 +57,8 @@ namespace MELDADEX.AR.DB {
 			// a customer whose sync GUID is active in that store's GlobalCatalog. The store value
 			// is inlined as the number StoreFilterHelper.GetRequestedStoreID reads, not passed as a parameter.
 			if (StoreFilterHelper.HasCentralAwareStoreFilter(query.Parameter)) {
-				bool filter_ = !String.IsNullOrEmpty(selectSpec.Filter);
-				if (filter_)
+				bool hasFilter = !String.IsNullOrEmpty(selectSpec.Filter);
+				if (hasFilter)
 					selectSpec.Filter +=
 						String.Format(@" AND A.StoreID={0} OR
         A.ID IN(Select AccountID From AR_ACCOUNTLINK AL
@@ -243,8 +243,8 @@ namespace MELDADEX.AR.DB {
 			selectSpec.Parameters = parameters;
 
 			if (StoreFilterHelper.HasCentralAwareStoreFilter(query.Parameter)) {
-				bool filter_ = !String.IsNullOrEmpty(selectSpec.Filter);
-				if (filter_)
+				bool hasFilter = !String.IsNullOrEmpty(selectSpec.Filter);
+				if (hasFilter)
 					selectSpec.Filter +=
 						String.Format(@" AND (A.StoreID={0} OR
         A.ID IN(Select AccountID From AR_ACCOUNTLINK AL
@@ -308,8 +308,8 @@ namespace MELDADEX.AR.DB {
 			selectSpec.Filter = filter;
 
 			if (StoreFilterHelper.HasCentralAwareStoreFilter(query.Parameter)) {
-				bool filter_ = !String.IsNullOrEmpty(selectSpec.Filter);
-				if (filter_)
+				bool hasFilter = !String.IsNullOrEmpty(selectSpec.Filter);
+				if (hasFilter)
 					selectSpec.Filter +=
 						String.Format(@" AND (A.StoreID={0} OR
         A.ID IN(Select AccountID From AR_ACCOUNTLINK AL

@@ -29,13 +29,13 @@ namespace MELDADEX.AR.DB
             dorCategoryBase d;
             int pageNumber, pageSize;
 
-            rrSelectQuery bq = new rrSelectQuery(LIST_SELECT, " ", TABLE_NAME);
-            TableSelectBuilder sQuery = new TableSelectBuilder(scope, query, (ID <= 0));
-            if (sQuery.BuildPaging(bq, ID, param, out pageNumber, out pageSize) == false)
+            rrSelectQuery select = new rrSelectQuery(LIST_SELECT, " ", TABLE_NAME);
+            TableSelectBuilder builder = new TableSelectBuilder(scope, query, (ID <= 0));
+            if (builder.BuildPaging(select, ID, param, out pageNumber, out pageSize) == false)
                 return null;
 
             List<dorCategoryBase> list = new List<dorCategoryBase>();
-            using (SmartDataReader reader = new SmartDataReader(scope.ExecuteReader(sQuery.Command), TABLE_NAME))
+            using (SmartDataReader reader = new SmartDataReader(scope.ExecuteReader(builder.Command), TABLE_NAME))
             {
                 while (reader.Read())
                 {
@@ -48,7 +48,7 @@ namespace MELDADEX.AR.DB
             // The page count replaces the page number only when paging reported one. A zero is
             // returned unchanged.
             if (pageNumber > 0)
-                pageNumber = sQuery.CountPages(bq, list.Count);
+                pageNumber = builder.CountPages(select, list.Count);
             return new dolRecord<dorCategoryBase>(list.ToArray(), pageNumber, pageSize);
         }
 
@@ -178,15 +178,15 @@ namespace MELDADEX.AR.DB
         public static List<int> GetIndexes(SqlDatabaseScope scope, rrTableQuery query, string filter, params SqlParamValue[] parameters)
         {
             // Only the ID column is selected, so column 0 is read as an int.
-            rrSelectQuery sQuery = new rrSelectQuery("A.ID");
-            sQuery.Filter = filter;
-            sQuery.Parameters = parameters;
+            rrSelectQuery select = new rrSelectQuery("A.ID");
+            select.Filter = filter;
+            select.Parameters = parameters;
 
-            TableSelectBuilder cmd = new TableSelectBuilder(scope, query, true);
-            cmd.BuildSelect(sQuery);
+            TableSelectBuilder builder = new TableSelectBuilder(scope, query, true);
+            builder.BuildSelect(select);
 
             List <int> list = new List<int>();
-            using (SqlDataReader reader = scope.ExecuteReader(cmd.Command))
+            using (SqlDataReader reader = scope.ExecuteReader(builder.Command))
             {
                 while (reader.Read())
                     list.Add(reader.GetInt32(0));
@@ -201,15 +201,15 @@ namespace MELDADEX.AR.DB
         public static List<dorCategoryBase> Select(ISqlDatabaseScope scope, rrTableQuery query, string filter, params SqlParamValue[] parameters)
         {
             dorCategoryBase d;
-            rrSelectQuery sQuery = new rrSelectQuery(LIST_SELECT, " ", TABLE_NAME);
-            sQuery.Filter = filter;
-            sQuery.Parameters = parameters;
+            rrSelectQuery select = new rrSelectQuery(LIST_SELECT, " ", TABLE_NAME);
+            select.Filter = filter;
+            select.Parameters = parameters;
 
-            TableSelectBuilder cmd = new TableSelectBuilder(scope, query, true);
-            cmd.BuildSelect(sQuery);
+            TableSelectBuilder builder = new TableSelectBuilder(scope, query, true);
+            builder.BuildSelect(select);
 
             List<dorCategoryBase> list = new List<dorCategoryBase>();
-            using (SmartDataReader reader = new SmartDataReader(scope.ExecuteReader(cmd.Command)))
+            using (SmartDataReader reader = new SmartDataReader(scope.ExecuteReader(builder.Command)))
             {
                 while (reader.Read())
                 {

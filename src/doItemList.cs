@@ -69,8 +69,7 @@ namespace MELDADEX.AR.DB
                     rrFilterConditionSql filter = filter_list[i];
                     string param_key = "@" + filter.Field + i; // must have an @ to work //
                     object param_value = BuildConditionParamValue(filter);
-                    string col_null = filter.Field;
-                    string sql_filter = BuildConditionSql(filter, param_key, col_null);
+                    string sql_filter = BuildConditionSql(filter, param_key, filter.Field);
                     if (!string.IsNullOrEmpty(sql_filter))
                     {
                         if (filters.Length > 0) filters.AppendFormat(" AND ({0})", sql_filter);
@@ -132,20 +131,20 @@ namespace MELDADEX.AR.DB
             return ret;
         }
 
-        static string BuildConditionSql(rrFilterConditionSql condition, string fold, params string[] field)
+        static string BuildConditionSql(rrFilterConditionSql condition, string param_key, params string[] fields)
         {
             string ret;
 
-            if (field == null || field.Length < 1) ret = null;
+            if (fields == null || fields.Length < 1) ret = null;
             else
             {
                 System.Text.StringBuilder sb = new System.Text.StringBuilder();
 
                 // set each condition
-                for (int i = 0; i < field.Length; i++)
+                for (int i = 0; i < fields.Length; i++)
                 {
                     if (i > 0) sb.Append(" OR ");
-                    sb.AppendFormat("{0} LIKE {1}", field[i], fold);
+                    sb.AppendFormat("{0} LIKE {1}", fields[i], param_key);
                 }
 
                 ret = sb.ToString();

@@ -95,15 +95,15 @@ namespace MELDADEX.AR.DB
             scope.Database.SetParamValue(this.get_cmd, "@ID", ID);
 
             dorItemTax dor = null;
-            using (SmartDataReader record = new SmartDataReader(scope.ExecuteReader(this.get_cmd), TABLE_NAME))
+            using (SmartDataReader reader = new SmartDataReader(scope.ExecuteReader(this.get_cmd), TABLE_NAME))
             {
                 // At most one row is read, and null is returned when no tax code has this ID.
-                if (record.Read())
+                if (reader.Read())
                 {
                     dor = new dorItemTax();
-                    dor.ID = record.GetInt32("ID");
-                    dor.Code = record.GetString("Code");
-                    dor.Description = record.GetString("Description");
+                    dor.ID = reader.GetInt32("ID");
+                    dor.Code = reader.GetString("Code");
+                    dor.Description = reader.GetString("Description");
                 }
             }
             return dor;

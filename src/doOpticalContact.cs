@@ -26,7 +26,7 @@ namespace MELDADEX.AR.DB
         /// LEFT joins keep contacts without an active address or email. Their address fields come
         /// back empty from the reader.
         /// </summary>
-        const string A = "LEFT OUTER JOIN RROPT_ContactAddress CA ON CA.ContactDetailID = A.ID AND CA.AddressType = A.ActiveAddress LEFT OUTER JOIN RROPT_ContactEmail E ON E.ContactDetailID = A.ID AND E.ContactEmailType = A.ActiveEmail";
+        const string A_Join = "LEFT OUTER JOIN RROPT_ContactAddress CA ON CA.ContactDetailID = A.ID AND CA.AddressType = A.ActiveAddress LEFT OUTER JOIN RROPT_ContactEmail E ON E.ContactDetailID = A.ID AND E.ContactEmailType = A.ActiveEmail";
         #endregion
 
         /// <summary>
@@ -35,33 +35,33 @@ namespace MELDADEX.AR.DB
         /// </summary>
         public static dolRecord<dorOpticalContactBase> Select(SqlDatabaseScope scope, rrTableQuery query, int ID, string param)
         {
-            List<dorOpticalContactBase> paras = new List<dorOpticalContactBase>();
+            List<dorOpticalContactBase> list = new List<dorOpticalContactBase>();
 
             rrSelectQuery rrSelect = new rrSelectQuery(A_Select);
-            rrSelect.Join = A;
+            rrSelect.Join = A_Join;
             int pageNumber;
             int pageSize;
 
-            TableSelectBuilder service = new TableSelectBuilder(scope, query, ID <= 0);
-            if (!service.BuildPaging(rrSelect, ID, param, out pageNumber, out pageSize))
+            TableSelectBuilder builder = new TableSelectBuilder(scope, query, ID <= 0);
+            if (!builder.BuildPaging(rrSelect, ID, param, out pageNumber, out pageSize))
                 return null;
 
-            using (SmartDataReader reader = new SmartDataReader(scope.ExecuteReader(service.Command), TABLE_NAME))
+            using (SmartDataReader reader = new SmartDataReader(scope.ExecuteReader(builder.Command), TABLE_NAME))
             {
                 while (reader.Read())
                 {
                     dorOpticalContactBase dor = new dorOpticalContactBase();
                     doOpticalContact.Fill(reader, dor); 
-                    paras.Add(dor);
+                    list.Add(dor);
                 }
             }
 
             // With paging on, the page number gives way to the page count, worked out from the
             // number of rows actually read.
             if (pageNumber > 0)
-                pageNumber = service.CountPages(rrSelect, paras.Count);
+                pageNumber = builder.CountPages(rrSelect, list.Count);
 
-            return new dolRecord<dorOpticalContactBase>(paras.ToArray(), pageNumber, pageSize);
+            return new dolRecord<dorOpticalContactBase>(list.ToArray(), pageNumber, pageSize);
         }
         
         /// <summary>

@@ -31,7 +31,7 @@ namespace MELDADEX.AR.DB
         /// </summary>
         public static dolRecord<dorOpticalPatientInsurance> Select(SqlDatabaseScope scope, int ID)
         {
-            List<dorOpticalPatientInsurance> paras = new List<dorOpticalPatientInsurance>();
+            List<dorOpticalPatientInsurance> list = new List<dorOpticalPatientInsurance>();
 
             SqlCommand command = scope.Database.GetSqlStringCommand(
                 "SELECT  PI.ID, PI.PatientID, C.AccountNumber AS PatientNumber, C.Title, C.FirstName, C.Middle, C.LastName, C.Suffix, " +
@@ -67,9 +67,9 @@ namespace MELDADEX.AR.DB
                     name.Last = reader.GetString("LastName");
                     name.Suffix = reader.GetString("Suffix");
 
-                    paras.Add(dor);
+                    list.Add(dor);
                 }
-                return new dolRecord<dorOpticalPatientInsurance>(paras.ToArray());
+                return new dolRecord<dorOpticalPatientInsurance>(list.ToArray());
             }
         }
     }

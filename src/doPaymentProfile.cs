@@ -122,7 +122,7 @@ namespace MELDADEX.AR.DB
           }//end-function-Update...
 
           // This Private Routine will exec a SQL command to insert a new record
-          private void executeInsert(SqlDatabaseScope database, dorPaymentProfile dor)
+          private void executeInsert(SqlDatabaseScope scope, dorPaymentProfile dor)
           {
                // The command is built from the first scope's database and then reused by this
                // instance. Later calls only replace the parameter values.
@@ -131,7 +131,7 @@ namespace MELDADEX.AR.DB
                     // The batch returns the new row's ID and DBTimeStamp. SCOPE_IDENTITY reads the
                     // identity from this batch only, not one made by a trigger. Reading both back
                     // lets the record be updated or deleted next without reloading it.
-                    _CMD_INSERT = database.Database.GetSqlStringCommand(
+                    _CMD_INSERT = scope.Database.GetSqlStringCommand(
                          "INSERT INTO AR_PaymentProfile (Code, Name, ExtCode, Inactive, MLText, MasterAccount, MasterPayRate, PeriodType, PaymentPeriod, NoOfPayments, PaymentDelay, InitialPayment, InterestMethod, InterestDelay, InterestRate) " +
                          "Values (@Code, @Name, @ExtCode, @Inactive, @MLText, @MasterAccount, @MasterPayRate, @PeriodType, @PaymentPeriod, @NoOfPayments, @PaymentDelay, @InitialPayment, @InterestMethod, @InterestDelay, @InterestRate);" +
                          "SELECT ID, DBTimeStamp FROM AR_PaymentProfile WHERE (ID = SCOPE_IDENTITY())");
@@ -181,7 +181,7 @@ namespace MELDADEX.AR.DB
                cmdParams.SetParamNullValue("@MLText", dor.MLText);
 
                // Using structure ensures that the IDataReader will be closed after we're done
-               using (SmartDataReader dr = new SmartDataReader(database.ExecuteReader(_CMD_INSERT), TABLE_NAME))
+               using (SmartDataReader dr = new SmartDataReader(scope.ExecuteReader(_CMD_INSERT), TABLE_NAME))
                {
                     // Test for Concurrency Error
                     dr.TestConcurrency(true);
@@ -195,7 +195,7 @@ namespace MELDADEX.AR.DB
           }
           
           // This Private Routine will exec a SQL command to update the updateable fields
-          private void executeUpdate(SqlDatabaseScope database, dorPaymentProfile dor)
+          private void executeUpdate(SqlDatabaseScope scope, dorPaymentProfile dor)
           {
                if (_CMD_UPDATE == null)
                {
@@ -203,7 +203,7 @@ namespace MELDADEX.AR.DB
                     // with the record. If another writer has changed the row, no row is updated.
                     // The trailing SELECT still returns the row's current stamp, so a returned row
                     // alone does not prove the update happened.
-                    _CMD_UPDATE = database.Database.GetSqlStringCommand(
+                    _CMD_UPDATE = scope.Database.GetSqlStringCommand(
                          "UPDATE AR_PaymentProfile SET Code = @Code, Name = @Name, ExtCode = @ExtCode, Inactive = @Inactive, MLText = @MLText, MasterAccount = @MasterAccount, MasterPayRate = @MasterPayRate, PeriodType = @PeriodType, PaymentPeriod = @PaymentPeriod, NoOfPayments = @NoOfPayments, PaymentDelay = @PaymentDelay, InitialPayment = @InitialPayment, InterestMethod = @InterestMethod, InterestDelay = @InterestDelay, InterestRate = @InterestRate " +
                          "WHERE (ID = @ID) AND (DBTimeStamp = @TimeStamp); " +
                          "SELECT DBTimeStamp FROM AR_PaymentProfile WHERE (ID = @ID)");
@@ -254,7 +254,7 @@ namespace MELDADEX.AR.DB
                cmdParams.SetParamNullValue("@MLText", dor.MLText);
 
                // Using structure ensures that the IDataReader will be closed after we're done
-               using (SmartDataReader dr = new SmartDataReader(database.ExecuteReader(_CMD_UPDATE), TABLE_NAME))
+               using (SmartDataReader dr = new SmartDataReader(scope.ExecuteReader(_CMD_UPDATE), TABLE_NAME))
                {
                     // Test for Concurrency Error
                     dr.TestConcurrency(true);
