@@ -56,7 +56,7 @@ namespace AR.DB.Tests
 		static dorAccountStatement Statement(int account, int number, DateTime closing, decimal balance, bool voided = false)
 		{
 			return new dorAccountStatement { AccountID = account, Number = number, ClosingDate = closing, ClosingBalance = balance,
-				PreviousDate = number > 1 ? closing.AddMonths(-1) : (DateTime?)null, Voided = voided, LastUpdated = DateTime.Now };
+				PreviousDate = number > 1 ? closing.AddMonths(-1) : null, Voided = voided, LastUpdated = DateTime.Now };
 		}
 
 		[Fact]

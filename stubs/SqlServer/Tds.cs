@@ -260,7 +260,7 @@ sealed class RpcReader
                 if (len == 0) return new Param(name, t, DBNull.Value);
                 object v = type switch
                 {
-                    0x26 => len == 1 ? (short)b[0] : len == 2 ? BitConverter.ToInt16(b) : len == 4 ? BitConverter.ToInt32(b) : BitConverter.ToInt64(b),
+                    0x26 => len == 1 ? b[0] : len == 2 ? BitConverter.ToInt16(b) : len == 4 ? BitConverter.ToInt32(b) : BitConverter.ToInt64(b),
                     0x68 => (short)(b[0] != 0 ? 1 : 0),
                     0x6D => len == 4 ? (double)BitConverter.ToSingle(b) : BitConverter.ToDouble(b),
                     0x6E => len == 4 ? BitConverter.ToInt32(b) / 10000m : ((long)BitConverter.ToInt32(b) << 32 | BitConverter.ToUInt32(b, 4)) / 10000m,
