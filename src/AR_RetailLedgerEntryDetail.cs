@@ -33,8 +33,8 @@ namespace MELDADEX.AR.DB
 
     }
 	/// <summary>
-	/// Adds LedgerEntryID. datReader never sets it, so every method returning this type fills it
-	/// itself.
+	/// Adds LedgerEntryID. doAccountLedgerDetail.Fill never sets it, so every method returning this
+	/// type fills it itself.
 	/// </summary>
 	[System.Serializable]
 	public class dorAccountLedgerDetail : dorAccountLedgerDetailBase
@@ -74,7 +74,7 @@ namespace MELDADEX.AR.DB
 				while (r.Read()) 
 				{
 					var rec_ = new dorAccountLedgerDetailBase();
-					datReader(r, rec_);
+					Fill(r, rec_);
 					recs_.Add(rec_);
 				}
 			}
@@ -102,7 +102,7 @@ namespace MELDADEX.AR.DB
 				if (r.Read()) {
 					rec_ = new dorAccountLedgerDetail();
 					rec_.LedgerEntryID = r.GetInt32("LedgerEntryID");
-					datReader(r, rec_);
+					Fill(r, rec_);
 				}
 			}
 			return rec_;
@@ -112,7 +112,7 @@ namespace MELDADEX.AR.DB
 		SqlCommand ListCmd = null;
 		SqlCommand GetCmd = null;
 
-		private static void datReader(SmartDataReader r, dorAccountLedgerDetailBase rec_)
+		private static void Fill(SmartDataReader r, dorAccountLedgerDetailBase rec_)
 		{
 			rec_.ID = r.GetInt32("ID");
 			rec_.PostingDate = r.GetDateTime("PostingDate");
@@ -295,7 +295,7 @@ namespace MELDADEX.AR.DB
 				{
 					dorAccountLedgerDetail rec = new dorAccountLedgerDetail();
 					rec.LedgerEntryID = r.GetInt32("LedgerEntryID");
-                    datReader(r, rec);
+                    Fill(r, rec);
 					recs.Add(rec);
 				}
 			}

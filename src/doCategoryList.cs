@@ -29,7 +29,7 @@ namespace MELDADEX.AR.DB
             dorCategoryBase d;
             int pageNumber, pageSize;
 
-            rrSelectQuery select = new rrSelectQuery(LIST_SELECT, " ", TABLE_NAME);
+            rrSelectQuery select = new rrSelectQuery(LIST_SELECT, LIST_JOIN, TABLE_NAME);
             TableSelectBuilder builder = new TableSelectBuilder(scope, query, (ID <= 0));
             if (builder.BuildPaging(select, ID, param, out pageNumber, out pageSize) == false)
                 return null;
@@ -114,7 +114,7 @@ namespace MELDADEX.AR.DB
 
             qry.AppendFormat("SELECT {0} ", LIST_SELECT);
             qry.AppendFormat("FROM {0} AS A ", SQLQuery.WrapTableName(query.Name));
-            qry.AppendFormat("{0} {1} ", " ", wQuery.ToString());
+            qry.AppendFormat("{0} {1} ", LIST_JOIN, wQuery.ToString());
             // Without a SortOrder, rows are ordered by query.Key as given.
             qry.AppendFormat("ORDER BY {0} ", (query.SortOrder == null) ? query.Key : SQLQuery.BuildOrder(query.SortOrder));
 
@@ -201,7 +201,7 @@ namespace MELDADEX.AR.DB
         public static List<dorCategoryBase> Select(ISqlDatabaseScope scope, rrTableQuery query, string filter, params SqlParamValue[] parameters)
         {
             dorCategoryBase d;
-            rrSelectQuery select = new rrSelectQuery(LIST_SELECT, " ", TABLE_NAME);
+            rrSelectQuery select = new rrSelectQuery(LIST_SELECT, LIST_JOIN, TABLE_NAME);
             select.Filter = filter;
             select.Parameters = parameters;
 

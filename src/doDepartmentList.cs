@@ -17,7 +17,7 @@ namespace MELDADEX.AR.DB
         /// be aliased A, as Find and the builder do.
         /// </summary>
         public const string LIST_SELECT = "A.HQID, A.ID, A.Name, A.Code ";
-        private const string BREAK_LINE = " ";
+        private const string LIST_JOIN = " ";
         private const string TABLE_NAME = "Department";
 
         /// <summary>
@@ -29,7 +29,7 @@ namespace MELDADEX.AR.DB
             dorDepartmentBase dor;
             int pageNumber, pageSize;
 
-            rrSelectQuery select = new rrSelectQuery(LIST_SELECT, BREAK_LINE, TABLE_NAME);
+            rrSelectQuery select = new rrSelectQuery(LIST_SELECT, LIST_JOIN, TABLE_NAME);
             var builder = new TableSelectBuilder(scope, query, ID <= 0);
 
             // When paging cannot be built, this returns null rather than an empty record, so
@@ -113,7 +113,7 @@ namespace MELDADEX.AR.DB
 
             sb.AppendFormat("SELECT {0} ", LIST_SELECT);
             sb.AppendFormat("FROM {0} AS A ", SQLQuery.WrapTableName(query.Name));
-            sb.AppendFormat("{0} {1} ", BREAK_LINE, sbWhere.ToString());
+            sb.AppendFormat("{0} {1} ", LIST_JOIN, sbWhere.ToString());
             // Without a sort order, the query key is used as the ORDER BY text.
             sb.AppendFormat("ORDER BY {0} ", query.SortOrder == null ? query.Key : SQLQuery.BuildOrder(query.SortOrder));
             if (query.MaxRecords > 0)
@@ -201,7 +201,7 @@ namespace MELDADEX.AR.DB
         /// </summary>
         public static List<dorDepartmentBase> Select(ISqlDatabaseScope scope, rrTableQuery query, string filter, params SqlParamValue[] parameters)
         {
-            rrSelectQuery select = new rrSelectQuery(LIST_SELECT, BREAK_LINE, TABLE_NAME);
+            rrSelectQuery select = new rrSelectQuery(LIST_SELECT, LIST_JOIN, TABLE_NAME);
             select.Filter = filter;
             select.Parameters = parameters;
 
